@@ -1,0 +1,9 @@
+namespace IMPClient.Model
+{
+    public class ReceiptResponse
+    {
+        public string ImageBase64 { get; set; }
+        public string Responce { get; set; }
+        public string IconIamge { get; set; }
+    }
+}

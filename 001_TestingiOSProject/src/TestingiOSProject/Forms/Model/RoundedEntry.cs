@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace IMPClient.Model
+{
+    public class RoundedEntry:Entry
+    {
+        public RoundedEntry()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace IMPClient.Model
+{
+    public class menuItem
+    {
+        public int ID { get; set; }
+        public string imageIcon { get; set; }
+        public string imageIconURL { get; set; }
+        public string LabelNameAR { get; set; }
+        public string LabelNameEN { get; set; }
+        public string key { get; set; }
+        public string key1 { get; set; }
+        public string key2 { get; set; }
+        public string URL { get; set; }
+    }
+}
