@@ -9,9 +9,7 @@ using IMPClient.Views.Authentication;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using IMPClient.RestClinet;
-using IMPClient.RestModel;
 using System.Net.Http;
-using IMPClient.HelperClasses;
 using IMPClient.ViewModel;
 using IMPClient.Config;
 using IMPClient.Model;
@@ -487,7 +485,7 @@ namespace IMPClient_V1._0.Views.Services
         }
         private void Photo_Clicked(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new TakePhotoPage());
+            Navigation.PushModalAsync(new TakePhotoPage());
         }
 
 

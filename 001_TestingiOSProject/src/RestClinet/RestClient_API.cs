@@ -9,11 +9,11 @@ using System.Threading.Tasks;
 
 namespace IMPClient.RestClinet
 {
-    public class RestClientTest
+    public class RestClient_API
     {
         private string MessageNoInternet = "";
         private string MessageTimeOut = "";
-        public RestClientTest()
+        public RestClient_API()
         {
 
             if (App.SystemLang.Equals("1"))
@@ -153,6 +153,29 @@ namespace IMPClient.RestClinet
                 try
                 {
                     string responsex = await client.GetStringAsync(Url + "connectSP.aspx?username=" + username);
+
+                    return responsex;
+                }
+                catch (Exception ex)
+                {
+                    return "-2," + MessageTimeOut;
+                }
+            }
+            else
+            {
+                return "-2," + MessageNoInternet;
+            }
+        }
+        public async Task<string> GetAdditionalData(string username, string password, string lang)
+        {
+
+            if (isOnline())
+            {
+                try
+                {
+                    string u = string.IsNullOrEmpty(username) ? Url + "GetAdditionalData.aspx" :
+                        Url + "GetAdditionalData.aspx?Username=" + username + "&Password=" + password + "&LangID=" + lang;
+                    string responsex = await client.GetStringAsync(u);
 
                     return responsex;
                 }

@@ -351,12 +351,12 @@ namespace IMPClient_V1._0.Views
         {
             if (String.IsNullOrEmpty(username.Text))
             {
-                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, USERMSG, new txtClass(LangID.ToString()).okBtn);
+                await DisplayAlert(new txtClass(LangID.ToString()).errTitle, USERMSG, new txtClass(LangID.ToString()).okBtn);
                 username.Focus();
             }
             else if (String.IsNullOrEmpty(butPassword.Text))
             {
-                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, PASSMSG, new txtClass(LangID.ToString()).okBtn);
+                await DisplayAlert(new txtClass(LangID.ToString()).errTitle, PASSMSG, new txtClass(LangID.ToString()).okBtn);
                 butPassword.Focus();
             }
             else

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using FFImageLoading;
 using FFImageLoading.Work;
 using FFImageLoading.Forms;
 
@@ -78,7 +77,7 @@ namespace IMPClient.Views
 
 					var UrlTo = "ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
 
-					string[] ResultArray = (await client.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Split(',');
+					string[] ResultArray = (await client.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Replace("\"}", "").Split(',');
 					if (ResultArray[0].Equals("00"))
 					{
 						AcountInfo[14] = UrlTo;

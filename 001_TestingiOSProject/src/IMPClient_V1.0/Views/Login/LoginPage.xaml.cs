@@ -108,7 +108,7 @@ namespace IMPClient_V1._0.Views.Login
                 if (!string.IsNullOrEmpty(LoginBackGround) && !LoginBackGround.Equals("-1"))
                 {
                     LoginBg.Source =
-                        ImageSource.FromUri(new Uri(LoginBackGround.StartsWith("http") ? LoginBackGround : new ConfigClass().GetKey("urlMode") + LoginBackGround));
+                        ImageSource.FromUri(new Uri(LoginBackGround.StartsWith("http") ? LoginBackGround : new ConfigClass().GetKey(new ConfigClass().GetKey("urlMode")) + LoginBackGround));
                 }
                 else
                 {

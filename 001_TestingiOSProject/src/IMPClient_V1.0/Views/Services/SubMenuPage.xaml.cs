@@ -252,7 +252,7 @@ namespace IMPClient_V1._0.Views.Services
                     load.IsRunning = true;
 
                     String UrlTo = "ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
-                    string[] number = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Split(',');
+                    string[] number = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Replace("\"}", "").Split(',');
                     load.IsRunning = false;
 
                     if (number[0].Equals("00"))
@@ -357,7 +357,7 @@ namespace IMPClient_V1._0.Views.Services
                         else if (screenKey[i][7].Equals('1'))
                         {
                             load.IsRunning = true;
-                            string[] number = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Split(',');
+                            string[] number = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Replace("\"}", "").Split(',');
                             load.IsRunning = false;
 
                             if (number[0].Equals("00"))

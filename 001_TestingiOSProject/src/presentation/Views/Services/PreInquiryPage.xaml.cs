@@ -1,8 +1,6 @@
 using IMPClient.Config;
 using IMPClient.Model;
 using IMPClient.ViewModel;
-using IMPClient_V1._0.Models;
-using IMPClient_V1._0.Parser;
 using Plugin.Settings;
 using System;
 using System.Collections.Generic;

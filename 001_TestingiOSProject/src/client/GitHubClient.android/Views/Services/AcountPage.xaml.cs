@@ -209,7 +209,7 @@ namespace IMPClient_V1._0.Views.Services
                     else if (accountInfo[7][4].Equals('1')) // PreInquiry
                     {
                         string prereq1 = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, "{\"InguiryID\":\"0\"}"), "Inquiry.aspx/Inquiry");//InguiryPage
-                        prereq1 = prereq1.Replace("{\"d\":\"", "");
+                        prereq1 = prereq1.Replace("{\"d\":\"", "").Replace("\"}", "");
                         String[] invID = prereq1.Split(',');
                         if (invID[0].Equals("00"))
                         {
@@ -231,7 +231,7 @@ namespace IMPClient_V1._0.Views.Services
                         string firstParameter = "";
                         if (accountInfo[7][1].Equals('1'))// if account input need more parameters
                         {
-                            firstParameter = accountInfo[8];
+                            firstParameter = "{" + accountInfo[8];
                             firstParameter = firstParameter.Remove(firstParameter.Length - 1);
                             firstParameter += "}";                           
                             min = firstParameter;
@@ -367,7 +367,7 @@ namespace IMPClient_V1._0.Views.Services
                         else if (accountInfo[7][4].Equals('1'))// PreInquiry
                         {
                             string prereq = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, "{\"InguiryID\":\"0\"}"), "Inquiry.aspx/Inquiry");//InguiryPage
-                            prereq = prereq.Replace("{\"d\":\"", "");
+                            prereq = prereq.Replace("{\"d\":\"", "").Replace("\"}", "");
                             String temp = prereq;
                             String stat = prereq.Substring(0, 2);
                             String body = temp.Substring(3, temp.Length - 3);

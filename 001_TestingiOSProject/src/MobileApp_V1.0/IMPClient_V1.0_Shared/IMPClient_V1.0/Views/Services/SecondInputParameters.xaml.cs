@@ -3,6 +3,7 @@ using IMPClient.Model;
 using IMPClient.RestClinet;
 using IMPClient.ViewModel;
 using IMPClient.Views;
+using IMPClient.Views.Authentication;
 using Plugin.Connectivity;
 using Plugin.Geolocator;
 using SignaturePad.Forms;

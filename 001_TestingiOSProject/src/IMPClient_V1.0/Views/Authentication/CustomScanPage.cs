@@ -1,0 +1,28 @@
+using IMPClient_V1._0;
+using Xamarin.Forms;
+using ZXing.Net.Mobile.Forms;
+
+namespace IMPClient.Views.Authentication
+{
+    public class CustomScanPage : ContentPage
+    {
+        ZXingScannerView zxing;
+        string[] AccountInfo;
+
+        public CustomScanPage(string[] accountInfo)
+        {
+            AccountInfo = accountInfo;
+            zxing = new ZXingScannerView { IsScanning = true };
+            zxing.OnScanResult += (result) =>
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    if (!zxing.IsScanning)
+                        return;
+                    zxing.IsScanning = false;
+                    App.QrData = result.Text;
+                    await Navigation.PopModalAsync();
+                });
+            Content = zxing;
+        }
+    }
+}
