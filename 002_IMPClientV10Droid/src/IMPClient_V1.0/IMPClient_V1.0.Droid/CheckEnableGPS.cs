@@ -1,8 +1,9 @@
 using Android.Content;
 using Android.Locations;
 using Android.Provider;
-using Android.Telecom;
 using Xamarin.Forms;
+
+[assembly: Dependency(typeof(GetLocation.Droid.CheckEnableGPS))]
 
 namespace GetLocation.Droid
 {

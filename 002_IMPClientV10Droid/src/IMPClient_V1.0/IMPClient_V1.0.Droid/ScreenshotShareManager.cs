@@ -9,6 +9,8 @@ using Android.Graphics;
 using Android.OS;
 using Url = Android.Net.Uri;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IMPClient_V1._0.Droid.ScreenshotShareManager))]
+
 namespace IMPClient_V1._0.Droid
 {
     public class ScreenshotShareManager : MainActivity , IScreenshotShareManager
