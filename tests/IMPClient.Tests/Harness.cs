@@ -25,6 +25,7 @@ namespace IMPClient.Tests
         public readonly List<string> Opened = new List<string>();
         public readonly List<Func<bool>> Timers = new List<Func<bool>>();
         public readonly List<Exception> Errors = new List<Exception>();
+        public readonly List<string> Requests = new List<string>();   // every HTTP request the app sends, as its URI
 
         public Ui()
         {
@@ -63,7 +64,11 @@ namespace IMPClient.Tests
         }
         public void OnNext(KeyValuePair<string, object> e)
         {
-            if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+            {
+                Interlocked.Increment(ref inFlight);
+                if (e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) is System.Net.Http.HttpRequestMessage r) lock (Requests) Requests.Add(r.RequestUri.ToString());
+            }
             else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
         }
         public void OnCompleted() { }
@@ -129,9 +134,11 @@ namespace IMPClient.Tests
             server = ImpServer.Program.Start("http://127.0.0.1:5080", Path.Combine(AppContext.BaseDirectory, "data.json"));
             Console.SetOut(TextWriter.Synchronized(output));
             DependencyService.Register<IGPS, GetLocation.Droid.CheckEnableGPS>();
+            typeof(Forms).GetProperty("Context").SetValue(null, new Android.Content.Context());   // as MainActivity's Forms.Init gives it
             App.SystemLang = "1"; App.HeaderIcon = "-1"; App.LoginImage = "-1"; App.SesstionNow = -1;
             App.AdditionalString = ""; App.AdditionalBoferLogin = ""; App.RunTransactionLocation = false;
             App.IsPasswordExpared = false; App.QrData = ""; App.Base64 = "";
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;   // LoginPage sets the user's culture process-wide
             Ui = new Ui();
         }
 
@@ -144,6 +151,7 @@ namespace IMPClient.Tests
         }
 
         protected string Output { get { return output.ToString(); } }
+        protected void StopServer() { server.StopAsync().Wait(); }   // the server stops answering (time-outs)
         protected static ImpServer.ImpData Server { get { return ImpServer.Program.Data; } }
 
         // The page on top, as the phone shows it

@@ -38,6 +38,7 @@ namespace IMPClient_V1._0.Views.Services
         {
             InitializeComponent();
             AcountInfo = acountinfo;
+            db = new ConvertResponse().GetSubMenuItemData(App.ServicesResponse.Split(',')[1]); // the meters' sub-menus (011, 012) need the services list too
 
             if (new SessionClass().SesstionCheck())
             {

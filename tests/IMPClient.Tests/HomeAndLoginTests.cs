@@ -1,0 +1,306 @@
+// The home page, the logins (home form and LoginPage), welcome, main and side menus, language, session and logout.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using IMPClient.Config;
+using IMPClient.ViewModel;
+using IMPClient.Views;
+using IMPClient_V1._0;
+using IMPClient_V1._0.Views;
+using IMPClient_V1._0.Views.ExtraMenu;
+using IMPClient_V1._0.Views.Login;
+using IMPClient_V1._0.Views.Services;
+using Xamarin.Forms;
+using Xunit;
+
+namespace IMPClient.Tests
+{
+    public class HomeAndLoginTests : AppTest
+    {
+        // ---- the jobs ----
+
+        [Fact]
+        public void StartShowsTheConfiguredHomePageWithTheServersHomeMenu()
+        {
+            Start();
+            Assert.IsType<HomePageWithSignIn>(Top);
+            var shown = Shown();
+            foreach (var item in Server.Home.Skip(1)) Assert.Contains(item.AR, shown);   // Arabic first; the heading record is dropped
+            Assert.DoesNotContain(Server.Home[0].AR, shown);
+        }
+
+        [Fact]
+        public void HomeMenuItemsOpenTheirWebPageAndTheLoginPage()
+        {
+            Start();
+            Choose("أسعار العملات");
+            var web = Assert.IsType<WebViewPage>(Top);
+            Assert.Contains("USD", Ui.Get(() => All<WebView>(web).Single().PageText));
+            Press("رجوع");
+            Assert.IsType<HomePageWithSignIn>(Top);
+            Choose("تسجيل الدخول");
+            Assert.IsType<LoginPage>(Top);
+        }
+
+        [Fact]
+        public void SigningInOnTheHomePageShowsTheWelcomePage()
+        {
+            Start();
+            Type("username", "ahmad"); Type("butPassword", "1234"); Click("LoginButton");
+            Assert.IsType<WelcomePage>(Top);
+            Assert.Contains("Welcome.. Ahmad Saleh", Shown());
+            Assert.NotEqual("2024-05-01 09:30", User("ahmad").LastVisit);                // the server took the login
+        }
+
+        [Fact]
+        public void LoggingInWithTheEncryptedPasswordLeadsThroughWelcomeToTheMainAndSideMenus()
+        {
+            Start();
+            LogIn("ahmad", "1234");
+            Assert.IsType<WelcomePage>(Top);
+            Assert.Contains("Your user name : ahmad", Shown());
+            Assert.Contains(Ui.Requests, r => r.Contains("login.aspx?LangID=2&PasswordEncrypted=1&username=ahmad&password=" + ImpServer.Program.Encrypt("1234", "Imp@ahmad2017") + "&"));
+            Assert.NotEqual("2024-05-01 09:30", User("ahmad").LastVisit);
+            Press("OK");
+            Assert.IsType<MainMenuPage>(Top);
+            Assert.IsType<MainPageCS>(Application.Current.MainPage);
+            var menu = Shown();
+            foreach (var m in new[] { "Bills", "Orders", "Accounts", "Settings" }) Assert.Contains(m, menu);
+            Tap(Find<Image>("OnpenMaster"));
+            Assert.IsType<MasterPageCS>(Top);
+            var side = Shown();
+            foreach (var s in new[] { "Ahmad Saleh\n (ahmad)", "Bills", "Water bill", "Accounts", "Statement", "Change password", "Logout" }) Assert.Contains(s, side);
+        }
+
+        [Fact]
+        public void AMissingUserNameOrARefusedPasswordIsToldAndNothingOpens()
+        {
+            Start();
+            Click("LoginButton");                                                        // the home page's own form, empty
+            Assert.Equal("ادخل اسم المستخدم", Ui.Answer(true).Message);
+            Choose("تسجيل الدخول");
+            Click("LoginButton");
+            Assert.Equal("ادخل اسم المستخدم", Ui.Answer(true).Message);
+            Type("username", "ahmad"); Type("butPassword", "9999"); Click("LoginButton");
+            Assert.Equal("اسم المستخدم أو كلمة المرور غير صحيحة", Ui.Answer(true).Message); // the server's own message
+            Assert.IsType<LoginPage>(Top);
+            Assert.Empty(Ui.Errors);
+        }
+
+        [Fact]
+        public void AnExpiredPasswordIsChangedThenTheUserIsLoggedOutAndTheNewOneWorks()
+        {
+            Start();
+            LogIn("omar", "0000");
+            var change = Assert.IsType<SecondInputParameters>(Top);
+            var entries = Ui.Get(() => All<Entry>(change).ToList());
+            Ui.Do(() => { entries[0].Text = "0000"; entries[1].Text = "4321"; });
+            Tap(Find<Label>("okLabel"));
+            Ui.Answer(true);                                                             // confirm
+            Assert.Contains("Your password has been changed", Ui.Answer(true).Message);
+            Assert.IsType<HomePageWithSignIn>(Top);
+            Assert.Equal("4321", User("omar").Password);
+            Assert.False(User("omar").Expired);
+            Choose("Sign in");
+            Type("username", "omar"); Type("butPassword", "4321"); Click("LoginButton");
+            Assert.IsType<WelcomePage>(Top);
+        }
+
+        [Fact]
+        public void SaraGetsHerDefaultServicePageAndHerLoginPositionIsSent()
+        {
+            Start();
+            LogIn("sara", "5678");
+            var page = Assert.IsType<DefautlServicePage>(Top);
+            Assert.Contains("Your default service page", Ui.Get(() => All<WebView>(page).Single().PageText));
+            var at = Assert.Single(Server.Locations);
+            Assert.Equal(("sara", "login"), (at.UserName, at.LocationFrom));
+            // the app writes the numbers in the culture it has just set (Arabic decimal mark "٫"): reported, not mended
+            Assert.Equal((31.95, 35.91), (Number(at.Latitude), Number(at.Longitude)));
+        }
+
+        [Fact]
+        public void TheMainMenuOpensASubMenuOfServicesAndTheOrderSubMenu()
+        {
+            ToMainMenu();
+            TapText("Bills");
+            Assert.IsType<SubMenuPage>(Top);
+            var services = Shown();
+            foreach (var s in Server.Services.Where(s => s.Parent == "01")) Assert.Contains(s.EN, services);
+            Assert.DoesNotContain("Statement", services);
+            Tap(Find<Label>("backLabel"));
+            TapText("Orders");
+            Assert.IsType<ServicesAccountsPage>(Top);
+            var orders = Shown();
+            Assert.Contains("Cards", orders);
+            Assert.Contains("Cheques", orders);
+        }
+
+        [Fact]
+        public void ChangingTheSystemLanguageThroughItsServiceChangesItOnTheServer()
+        {
+            ToMainMenu();
+            TapText("Settings");
+            Choose("System language");
+            Assert.IsType<SecondInputParameters>(Top);
+            Press("Arabic");
+            Tap(Find<Label>("okLabel"));
+            Ui.Answer(true);                                                             // confirm
+            Assert.Contains("لغة النظام الآن العربية", Ui.Answer(true).Message);
+            Assert.Equal("2", User("ahmad").LangID);
+        }
+
+        [Fact]
+        public void TheLanguageSwitchReloadsTheMenusInTheOtherLanguage()
+        {
+            Start();
+            Tap(Find<Label>("LangLabel"));
+            Assert.Contains("Exchange rates", Shown());
+            Assert.Equal("Main Menu", Find<Label>("labelHeader").Text);
+            Tap(Find<Label>("LangLabel"));
+            Assert.Contains("أسعار العملات", Shown());
+            LogIn("ahmad", "1234");
+            Press("OK");
+            TapText("English / عربي");
+            var menu = Shown();
+            Assert.Contains("الفواتير", menu);
+            Assert.DoesNotContain("Bills", menu);
+        }
+
+        [Fact]
+        public void AnOldSessionTimesOutAtTheNextStepAndLogsOut()
+        {
+            ToMainMenu();
+            App.SesstionNow = (DateTime.Now.Minute + 30) % 60;                           // 30 minutes ago
+            TapText("Bills");
+            var alert = Ui.Answer(true);
+            Assert.Equal("Session Timeout", alert.Title);
+            Assert.IsType<HomePageWithSignIn>(Top);
+            Assert.Equal(-1, App.SesstionNow);
+        }
+
+        [Fact]
+        public void LoggingOutFromTheMainMenuShowsTheHomePageAgain()
+        {
+            ToMainMenu();
+            Tap(Find<Label>("logoutLabel"));
+            Assert.Equal("Are Sure you Want Exit?", Ui.Answer(true).Message);
+            Assert.IsType<HomePageWithSignIn>(Top);
+            Assert.Equal("", App.UserName);
+            Assert.Contains("Exchange rates", Shown());                                  // in the user's language
+        }
+
+        // ---- the rules they rest on ----
+
+        [Theory]
+        [InlineData(58, 3, false)]   // 5 minutes across the hour: still open
+        [InlineData(50, 3, true)]    // 13 minutes across the hour: timed out
+        [InlineData(40, 51, true)]   // 11 minutes within the hour
+        public void TheSessionCountsMinutesAcrossTheHour(int started, int now, bool timedOut)
+        {
+            ClockAtMinute(now, () =>
+            {
+                App.SesstionNow = started;
+                Assert.Equal(timedOut, new SessionClass().SesstionCheck());
+                Assert.Equal(timedOut ? started : now, App.SesstionNow);                 // an open session is renewed
+            });
+        }
+
+        [Fact]
+        public void ConfigKeysNameTheServersAndKeepTheServersFlagsInTheDevicesSettings()
+        {
+            var config = new ConfigClass();
+            foreach (var key in new[] { "1", "2", "99", config.GetKey("urlMode") }) Assert.Equal("http://127.0.0.1:5080/", config.GetKey(key));
+            Assert.Equal("", config.GetKey("EnableRegisterNewUser"));                    // a new device keeps none
+            new ConfigClass("EnableRegisterNewUser", "0");                               // as App.GetAdditionalData hands them over
+            new ConfigClass("EnableSaveUserName", "1");
+            Assert.Equal(("0", "1", ""), (config.GetKey("EnableRegisterNewUser"), config.GetKey("EnableSaveUserName"), config.GetKey("EnableForgatePassword")));
+            Assert.Contains("\"EnableRegisterNewUser\":\"0\"", File.ReadAllText(Path.Combine(DeviceDir, "settings.json")));
+        }
+
+        [Fact]
+        public void ASavedUserNameIsShownOnTheNextLoginPage()
+        {
+            Start();
+            Choose("تسجيل الدخول");
+            Ui.Do(() => Top.FindByName<Switch>("IsSaved").IsToggled = true);
+            Type("username", "ahmad"); Type("butPassword", "1234"); Click("LoginButton");
+            Press("OK");
+            Tap(Find<Label>("logoutLabel"));
+            Ui.Answer(true);
+            Choose("Sign in");
+            Assert.Equal("ahmad", Find<Entry>("username").Text);
+            Assert.True(Find<Switch>("IsSaved").IsToggled);
+        }
+
+        // ---- helpers: the phone's ways in ----
+
+        // From the home page: its sign-in item, then LoginPage's form
+        void LogIn(string user, string password)
+        {
+            Choose("تسجيل الدخول");
+            Type("username", user); Type("butPassword", password); Click("LoginButton");
+        }
+
+        void ToMainMenu()
+        {
+            Start();
+            LogIn("ahmad", "1234");
+            Press("OK");
+            Assert.IsType<MainMenuPage>(Top);
+        }
+
+        static ImpServer.User User(string name) { return Server.Users.Single(u => u.Username == name); }
+
+        static double Number(string text) { return double.Parse(text.Replace("٫", "."), System.Globalization.CultureInfo.InvariantCulture); }
+
+        string Shown() { return Ui.Get(() => string.Join("|", Texts(Top))); }
+
+        // Selects the list item that shows the text
+        void Choose(string text)
+        {
+            Ui.Do(() =>
+            {
+                var cell = All<Cell>(Top).First(c => Texts(c).Contains(text));
+                ((ListView)cell.Parent).SelectedItem = cell.BindingContext;
+            });
+        }
+
+        void TapText(string text) { Tap(Ui.Get(() => All<Label>(Top).First(l => l.Text == text))); }
+
+        void Press(string text) { Ui.Do(() => All<Button>(Top).First(b => b.Text == text).SendClicked()); }
+
+        static IEnumerable<T> All<T>(Element e) where T : Element
+        {
+            if (e is VisualElement v && !v.IsVisible) yield break;
+            if (e is T t) yield return t;
+            foreach (var c in e.LogicalChildren) foreach (var x in All<T>(c)) yield return x;
+        }
+
+        static IEnumerable<string> Texts(Element e)
+        {
+            return All<Element>(e).Select(x => x is Label l ? l.Text : x is Button b ? b.Text : null).Where(s => s != null);
+        }
+
+        // Runs with the phone's clock at the given minute (a time zone of whole minutes from UTC)
+        void ClockAtMinute(int minute, Action run)
+        {
+            int offset = (minute - DateTime.UtcNow.Minute + 60) % 60 * 60;
+            var zone = new MemoryStream();
+            void Int(int i) { zone.Write(new[] { (byte)(i >> 24), (byte)(i >> 16), (byte)(i >> 8), (byte)i }); }
+            zone.Write("TZif"u8); zone.Write(new byte[16]);
+            foreach (var count in new[] { 0, 0, 0, 0, 1, 4 }) Int(count);
+            Int(offset); zone.Write(new byte[] { 0, 0 }); zone.Write("TST\0"u8);
+            string file = Path.Combine(DeviceDir, "zone");
+            File.WriteAllBytes(file, zone.ToArray());
+            string was = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Environment.SetEnvironmentVariable("TZ", file); TimeZoneInfo.ClearCachedData();
+                run();
+            }
+            finally { Environment.SetEnvironmentVariable("TZ", was); TimeZoneInfo.ClearCachedData(); }
+        }
+    }
+}
