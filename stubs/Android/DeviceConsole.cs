@@ -419,6 +419,7 @@ namespace Xamarin.Forms.Platform.Android
 
         static void Tap(string target)
         {
+            target = target.Trim('"');
             var e = Find(target);
             if (e == null)
             {
