@@ -57,7 +57,7 @@ namespace IMPClient.Tests
             Assert.IsType<App>(Application.Current);
             Assert.IsType<HomePageWithSignIn>(Top);
             Assert.Contains("=== HomePageWithSignIn ===", Output);                        // the screen the device printed
-            Assert.StartsWith("-1#-1$ForgatePassword#1", App.AdditionalBoferLogin);        // OnStart fetched the before-login data
+            Assert.StartsWith("-1#Images/login_bg.png$ForgatePassword#1", App.AdditionalBoferLogin);        // OnStart fetched the before-login data
         }
 
         [Fact]
