@@ -25,7 +25,7 @@ namespace IMPClient.Tests
         public readonly List<string> Opened = new List<string>();
         public readonly List<Func<bool>> Timers = new List<Func<bool>>();
         public readonly List<Exception> Errors = new List<Exception>();
-        public readonly List<string> Requests = new List<string>();   // every HTTP request the app sends, as its URI
+        public readonly List<string> Requests = new List<string>();   // every HTTP request the app sends: its URI, and the body of a POST
 
         public Ui()
         {
@@ -67,7 +67,7 @@ namespace IMPClient.Tests
             if (e.Key == "System.Net.Http.HttpRequestOut.Start")
             {
                 Interlocked.Increment(ref inFlight);
-                if (e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) is System.Net.Http.HttpRequestMessage r) lock (Requests) Requests.Add(r.RequestUri.ToString());
+                if (e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) is System.Net.Http.HttpRequestMessage r) lock (Requests) Requests.Add(r.RequestUri + (r.Content == null ? "" : " " + r.Content.ReadAsStringAsync().Result));
             }
             else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
         }

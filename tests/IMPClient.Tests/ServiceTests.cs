@@ -72,7 +72,11 @@ namespace IMPClient.Tests
             Ok();
             Choose("Current 10011 (1250.000 JOD)");
             Assert.IsType<InquiryPage>(Top);
+            Assert.Contains("Service: Electricity bill", Shown());                          // the lines without the answer's code
             Assert.Contains("Amount: 35.250 JOD", Shown());
+            var inquiry = Ui.Requests.Single(r => r.Contains("Inquiry.aspx/Inquiry"));       // the entered parameters, as JSON
+            Assert.Equal("2001", System.Text.Json.JsonDocument.Parse(inquiry.Substring(inquiry.IndexOf(' ') + 1)).RootElement
+                .GetProperty("Parameters")[0].GetProperty("ServiceParameters")[0].GetProperty("Ref").GetString());
             Ok();
             Assert.Equal("Confirm", Ui.Answer(true).Accept);
             Assert.IsType<ReceiptPage>(Top);
@@ -270,7 +274,7 @@ namespace IMPClient.Tests
         {
             SignIn("sara", "5678");
             Assert.Single(Server.Locations);                                             // the one sent at login
-            Choose("الفواتير"); Choose("شحن العداد"); Choose("Current 10021 (900.000 JOD)"); Choose("Home meter");
+            Choose("الفواتير"); Choose("شحن العداد"); Choose("جاري 10021 (900.000 JOD)"); Choose("Home meter");
             Fill("المبلغ", "25"); Ok(); Ui.Answer(true);
             Assert.IsType<ReceiptPage>(Top);
             Assert.Equal(875m, Server.Accounts.Single(a => a.Id == "10021").Balance);

@@ -226,7 +226,7 @@ namespace IMPClient_V1._0.Views.Services
                         SecondInputParameters page = new SecondInputParameters(accountInfo);
                        await Navigation.PushModalAsync(page);
                     }
-                    if (accountInfo[7][6].Equals('1'))// inquery
+                    else if (accountInfo[7][6].Equals('1'))// inquery
                     {
                         string firstParameter = "";
                         if (accountInfo[7][1].Equals('1'))// if account input need more parameters
@@ -246,7 +246,7 @@ namespace IMPClient_V1._0.Views.Services
                         if (inv[0].Equals("00"))
                         {
                             accountInfo[13] = firstParameter;
-                            InquiryPage page = new InquiryPage(stoday, accountInfo);
+                            InquiryPage page = new InquiryPage(inv[1], accountInfo);
                             await Navigation.PushModalAsync(page);
                         }
                         else
