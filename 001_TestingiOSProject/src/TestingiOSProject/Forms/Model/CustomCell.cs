@@ -4,7 +4,11 @@ namespace IMPClient.Model
 {
     public class CustomCell : ViewCell
     {
-        public CustomCell()
+        public CustomCell() : this(TextAlignment.Start, LayoutOptions.Start)
+        {
+        }
+
+        protected CustomCell(TextAlignment alignment, LayoutOptions options)
         {
             var grid = new StackLayout();
             var _titleLabel = new Label();
@@ -12,29 +16,18 @@ namespace IMPClient.Model
             _titleLabel.SetBinding(Label.TextProperty, "Responce");
             _titleLabel.TextColor = Color.FromHex("#000000");
             _titleLabel.Style = (Style)Application.Current.Resources["labelStyle"];
-            _titleLabel.HorizontalTextAlignment = TextAlignment.Start;
-            _titleLabel.HorizontalOptions = LayoutOptions.Start;
+            _titleLabel.HorizontalTextAlignment = alignment;
+            _titleLabel.HorizontalOptions = options;
             grid.Padding = new Thickness(10, 5, 10, 5);
             grid.Children.Add(_titleLabel);
             View = grid;
         }
     }
 
-    public class CustomCellAR : ViewCell
+    public class CustomCellAR : CustomCell
     {
-        public CustomCellAR()
+        public CustomCellAR() : base(TextAlignment.End, LayoutOptions.EndAndExpand)
         {
-            var grid = new StackLayout();
-            var _titleLabel = new Label();
-
-            _titleLabel.SetBinding(Label.TextProperty, "Responce");
-            _titleLabel.TextColor = Color.FromHex("#000000");
-            _titleLabel.Style = (Style)Application.Current.Resources["labelStyle"];
-            _titleLabel.HorizontalTextAlignment = TextAlignment.End;
-            _titleLabel.HorizontalOptions = LayoutOptions.EndAndExpand;
-            grid.Padding = new Thickness(10, 5, 10, 5);
-            grid.Children.Add(_titleLabel);
-            View = grid;
         }
     }
 }
