@@ -35,16 +35,22 @@ namespace IMPClient_V1._0
         {
             InitializeComponent();
 
+            MainPage = HomeMenuPage(int.Parse("2"));
+        }
+
+        // The home page that config HomeMenu names (1 HomePage, 2 HomePageWithSignIn, 3 HomeWithSignButtonPage)
+        public static NavigationPage HomeMenuPage(int langId)
+        {
             Page page;
             string HomeMenuNum = new ConfigClass().GetKey("HomeMenu");
             if (HomeMenuNum.Equals("2"))
-                page = new HomePageWithSignIn(int.Parse("2"));
+                page = new HomePageWithSignIn(langId);
             else if (HomeMenuNum.Equals("3"))
-                page = new HomeWithSignButtonPage(int.Parse("2"), false);
+                page = new HomeWithSignButtonPage(langId, false);
             else
-                page = new HomePage(int.Parse("2"), false);
+                page = new HomePage(langId, false);
             NavigationPage.SetHasNavigationBar(page, false);
-            MainPage = new NavigationPage(page);
+            return new NavigationPage(page);
         }
 
         protected override void OnStart()

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using IMPClient.Config;
 using IMPClient.Model;
 using IMPClient_V1._0;
 using IMPClient_V1._0.Model;
-using IMPClient_V1._0.Views;
 using Xamarin.Forms;
 
 /*
@@ -31,16 +29,7 @@ namespace IMPClient.ViewModel
             App.QrData = "";
             App.Base64 = "";
 
-            string HomeMenuNum = new ConfigClass().GetKey("HomeMenu");
-            Page page;
-            if (HomeMenuNum.Equals("2"))
-                page = new HomePageWithSignIn(langId);
-            else if (HomeMenuNum.Equals("3"))
-                page = new HomeWithSignButtonPage(langId, false);
-            else
-                page = new HomePage(langId, false);
-            NavigationPage.SetHasNavigationBar(page, false);
-            Application.Current.MainPage = new NavigationPage(page);
+            Application.Current.MainPage = App.HomeMenuPage(langId);
         }
 
         //ask the user to turn the GPS on when it is off
