@@ -153,16 +153,6 @@ namespace Xamarin.Forms
     }
 
     [ContentProperty("Content")]
-    public class ContentView : Layout
-    {
-        View content;
-        public View Content { get { return content; } set { Adopt(content, value); content = value; } }
-        public override IReadOnlyList<Element> LogicalChildren => One(content);
-    }
-
-    public class Frame : ContentView { }
-
-    [ContentProperty("Content")]
     public class ScrollView : Layout
     {
         View content;
@@ -251,8 +241,6 @@ namespace Xamarin.Forms
         public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
     }
-
-    public class Editor : InputView { }
 
     public class Picker : View
     {
@@ -463,7 +451,6 @@ namespace Xamarin.Forms
 
     public abstract class WebViewSource { public static implicit operator WebViewSource(string url) { return new UrlWebViewSource { Url = url }; } }
     public class UrlWebViewSource : WebViewSource { public string Url { get; set; } }
-    public class HtmlWebViewSource : WebViewSource { public string Html { get; set; } public string BaseUrl { get; set; } }
 
     public enum WebNavigationEvent { Back = 1, Forward, NewPage, Refresh }
     public enum WebNavigationResult { Success = 1, Cancel, Timeout, Failure }
@@ -506,9 +493,7 @@ namespace Xamarin.Forms
             set
             {
                 source = value;
-                if (value is HtmlWebViewSource)
-                    PageText = ((HtmlWebViewSource)value).Html;
-                else if (value is UrlWebViewSource)
+                if (value is UrlWebViewSource)
                     Task.Run(() => Load((UrlWebViewSource)value));
             }
         }
