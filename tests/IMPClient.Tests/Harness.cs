@@ -171,6 +171,9 @@ namespace IMPClient.Tests
             }
         }
 
+        // The element and everything under it, shown or not
+        protected static IEnumerable<Element> All(Element e) { return new[] { e }.Concat(e.LogicalChildren.SelectMany(All)); }
+
         protected T Find<T>(string name) where T : Element
         {
             return Ui.Get(() => Top.FindByName<T>(name));

@@ -182,22 +182,13 @@ namespace IMPClient.Tests
 
             Ui.Do(() =>
             {
-                var list = Descendants(Top).OfType<ListView>().First();
+                var list = All(Top).OfType<ListView>().First();
                 list.SelectedItem = list.ItemsSource.Cast<Model.menuItem>().Single(m => m.LabelNameEN == "Sign in");
             });
             Assert.IsType<LoginPage>(Top);
             foreach (var stack in new[] { "SaveNameStack", "ForgatePasswordStack", "NewUserStack" })
                 Assert.Equal(flag == "1", Find<StackLayout>(stack).IsVisible);
             Assert.Equal(backgroundShown, Find<Image>("LoginBg").Source.ToString());
-        }
-
-        static System.Collections.Generic.IEnumerable<Element> Descendants(Element e)
-        {
-            foreach (var c in e.LogicalChildren)
-            {
-                yield return c;
-                foreach (var d in Descendants(c)) yield return d;
-            }
         }
     }
 }

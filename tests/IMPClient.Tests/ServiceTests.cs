@@ -30,7 +30,6 @@ namespace IMPClient.Tests
             Assert.IsType<MainMenuPage>(Top);
         }
 
-        static IEnumerable<Element> All(Element e) { return new[] { e }.Concat(e.LogicalChildren.SelectMany(All)); }
         List<string> Shown() { return Ui.Get(() => All(Top).OfType<Label>().Select(l => l.Text).Where(t => t != null).ToList()); }
         List<string> Icons() { return Ui.Get(() => All(Top).OfType<Image>().Select(i => i.Source?.ToString()).ToList()); }
         T On<T>(Func<T, bool> which) where T : Element
