@@ -534,7 +534,7 @@ namespace IMPClient_V1._0.Views.Services
 
                 if (Photo)
                 {
-                    json = json + "\"Imagebase64\":\"" + App.Base64 + "\n";
+                    json = json + "\"Imagebase64\":\"" + App.Base64 + "\",";
                 }
                 int inputIndex = 0;
                 foreach (ServicesParametersInput serviceParameter in parameters)

@@ -23,8 +23,8 @@ namespace ImpServer
         public static ImpData Data { get; private set; }
         public static string FilesDir => Environment.GetEnvironmentVariable("IMP_SERVER_DIR") is string d && d != "" ? d : Path.Combine(Path.GetTempPath(), "ImpServer");
         static string L = "1";
+        static HashSet<string> Images;
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        static readonly Regex Pair = new Regex("\"(\\w+)\"\\s*:\\s*\"([^\"\\n]*)\"?");
         const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/x8AAwMCAO+ip1sAAAAASUVORK5CYII=";
 
         public static void Main(string[] args)
@@ -37,6 +37,7 @@ namespace ImpServer
         public static WebApplication Start(string url, string dataFile)
         {
             Data = JsonSerializer.Deserialize<ImpData>(File.ReadAllText(dataFile), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+            Images = Regex.Matches(File.ReadAllText(dataFile), "Images/[^\"#;]+?\\.png").Select(m => m.Value.ToLowerInvariant()).ToHashSet();
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);
@@ -75,7 +76,7 @@ namespace ImpServer
                     case "payment.aspx/payment": text = "{\"d\":\"" + Post(body, false) + "\"}"; type = "application/json; charset=utf-8"; break;
                     default:
                         text = null;
-                        if (path.StartsWith("images/") && path.EndsWith(".png")) { bytes = Convert.FromBase64String(Png); type = "image/png"; }
+                        if (Images.Contains(path)) { bytes = Convert.FromBase64String(Png); type = "image/png"; }
                         else if (path.StartsWith("pdf/files/") && File.Exists(Path.Combine(FilesDir, "PDF", Path.GetFileName(path)))) { bytes = File.ReadAllBytes(Path.Combine(FilesDir, "PDF", Path.GetFileName(path))); type = "application/pdf"; }
                         else if (Regex.IsMatch(path, "^qr/qr_\\w+\\.aspx$")) { text = QrPage(q, path.Substring(6, path.Length - 11)); type = "text/html; charset=utf-8"; }
                         else if (Data.Pages.TryGetValue(path, out var page)) { text = Html(page.Split('|')[0], page.Substring(page.IndexOf('|') + 1)); type = "text/html; charset=utf-8"; }
@@ -278,17 +279,29 @@ namespace ImpServer
         // ---- Inquiry.aspx/Inquiry and Payment.aspx/Payment ----
         static string Post(string body, bool inquiry)
         {
-            int at = body.IndexOf("\"ServiceParameters\"", StringComparison.Ordinal);
             var h = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var p = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (Match m in Pair.Matches(at < 0 ? body : body.Substring(0, at))) h.TryAdd(m.Groups[1].Value, m.Groups[2].Value.Trim());
-            if (at >= 0) foreach (Match m in Pair.Matches(body.Substring(at))) p.TryAdd(m.Groups[1].Value, m.Groups[2].Value.Trim());
+            try
+            {
+                var request = JsonDocument.Parse(body).RootElement.GetProperty("Parameters")[0];
+                Fields(request, h);
+                foreach (var sp in request.GetProperty("ServiceParameters").EnumerateArray()) Fields(sp, p);
+            }
+            catch (Exception)
+            {
+                return Err("The request is not valid", "الطلب غير صالح");
+            }
             L = Get(h, "LangID") == "2" ? "2" : "1";
             var u = Auth(h, false);
             if (u == null) return Denied();
             var s = Svc(Get(h, "ServiceID"));
             if (s == null) return Err("Unknown service", "خدمة غير معروفة");
             return inquiry ? Inquiry(u, s, h, p) : Payment(u, s, h, p);
+        }
+
+        static void Fields(JsonElement o, Dictionary<string, string> d)
+        {
+            foreach (var f in o.EnumerateObject()) d.TryAdd(f.Name, f.Value.ToString().Trim());
         }
 
         static Bill FindBill(User u, Service s, Dictionary<string, string> p)

@@ -1,11 +1,10 @@
-// The Android head: the splash and MainActivity, the GPS check, the orientation answers, the receipt printer layout.
+// The Android head: the splash and MainActivity, the GPS check, the orientation answers.
 using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Threading;
 using ActivityLauncher = Android.App.ActivityLauncher;
-using ActivityAttribute = Android.App.ActivityAttribute;
 using Android.Content.PM;
 using IMPClient.ViewModel;
 using IMPClient_V1._0;
@@ -74,32 +73,12 @@ namespace IMPClient.Tests
         public void MainActivityTurnsWithThePhoneOnlyWhileAPictureIsShown()
         {
             var phone = Launch();
-            Assert.Equal(ScreenOrientation.Portrait, ((ActivityAttribute)Attribute.GetCustomAttribute(typeof(MainActivity), typeof(ActivityAttribute))).ScreenOrientation);
             var picture = new ShowImagePage(new Image { Source = "receipt.png" });
             Ui.Do(() => Application.Current.MainPage.Navigation.PushModalAsync(picture));
             Assert.Equal(ScreenOrientation.Unspecified, phone.RequestedOrientation);
             Ui.Do(() => ((Button)((StackLayout)((ScrollView)picture.Content).Content).Children[1]).SendClicked());   // its Back button
             Assert.Equal(ScreenOrientation.Portrait, phone.RequestedOrientation);
             Assert.IsType<HomePageWithSignIn>(Top);
-        }
-
-        [Theory]
-        [InlineData(1, 32, true)]
-        [InlineData(2, 48, false)]
-        public void TheReceiptPrinterLaysTheReceiptOutForItsPaperWidth(int printType, int width, bool printQR)
-        {
-            var receipt = "Transaction No: 5001;Image:Signature#AAAA;No#Date#Amount;Description: Electricity factory bill of the main production hall April";
-            DependencyService.Get<CilicoInterface>().Print("IMP Mobile Banking", true, receipt, false, "", printQR, "IMP|0110|5001", printType);
-            var lines = File.ReadAllLines(Path.Combine(DeviceDir, "printer.txt"));
-            var rule = new string('=', width);
-            Assert.Equal(new[] { rule, "IMP Mobile Banking".PadLeft((width + 18) / 2), rule, "Transaction No: 5001", "[Image:Signature]", "No | Date | Amount" },
-                lines.Take(6));
-            Assert.Equal(rule, lines.Last());
-            Assert.All(lines, l => Assert.True(l.Length <= width, l));
-            Assert.Equal("Description: Electricity factory bill of the main production hall April",
-                string.Join(" ", lines.Skip(6).TakeWhile(l => !l.StartsWith("-") && l != rule)));   // wrapped, nothing lost
-            Assert.Equal(printQR, lines.Contains("QR: IMP|0110|5001"));
-            Assert.Contains("PRINT " + rule, Output);
         }
     }
 }

@@ -120,7 +120,7 @@ namespace IMPClient.Tests
     {
         protected readonly Ui Ui;
         protected readonly string DeviceDir;
-        readonly Microsoft.AspNetCore.Builder.WebApplication server;
+        Microsoft.AspNetCore.Builder.WebApplication server;
         readonly StringWriter output = new StringWriter();
         readonly TextWriter console = Console.Out;
 
@@ -131,7 +131,7 @@ namespace IMPClient.Tests
             Environment.SetEnvironmentVariable("IMP_DEVICE_DIR", DeviceDir);
             Environment.SetEnvironmentVariable("IMP_GPS", "31.95,35.91");
             Environment.SetEnvironmentVariable("IMP_SERVER_DIR", Path.Combine(DeviceDir, "server"));
-            server = ImpServer.Program.Start("http://127.0.0.1:5080", Path.Combine(AppContext.BaseDirectory, "data.json"));
+            StartServer();
             Console.SetOut(TextWriter.Synchronized(output));
             DependencyService.Register<IGPS, GetLocation.Droid.CheckEnableGPS>();
             typeof(Forms).GetProperty("Context").SetValue(null, new Android.Content.Context());   // as MainActivity's Forms.Init gives it
@@ -152,6 +152,7 @@ namespace IMPClient.Tests
 
         protected string Output { get { return output.ToString(); } }
         protected void StopServer() { server.StopAsync().Wait(); }   // the server stops answering (time-outs)
+        protected void StartServer() { server = ImpServer.Program.Start("http://127.0.0.1:5080", Path.Combine(AppContext.BaseDirectory, "data.json")); }
         protected static ImpServer.ImpData Server { get { return ImpServer.Program.Data; } }
 
         // The page on top, as the phone shows it
@@ -171,8 +172,37 @@ namespace IMPClient.Tests
             }
         }
 
-        // The element and everything under it, shown or not
-        protected static IEnumerable<Element> All(Element e) { return new[] { e }.Concat(e.LogicalChildren.SelectMany(All)); }
+        // The element and everything under it that is shown
+        protected static IEnumerable<Element> All(Element e)
+        {
+            if (e is VisualElement v && !v.IsVisible) return Enumerable.Empty<Element>();
+            return new[] { e }.Concat(e.LogicalChildren.SelectMany(All));
+        }
+
+        // The texts of the labels and buttons on the page on top
+        protected List<string> Shown()
+        {
+            return Ui.Get(() => All(Top).Select(x => x is Label l ? l.Text : x is Button b ? b.Text : null).Where(s => s != null).ToList());
+        }
+
+        protected T On<T>(Func<T, bool> which) where T : Element
+        {
+            var found = Ui.Get(() => All(Top).OfType<T>().FirstOrDefault(which));
+            Assert.True(found != null, "no such " + typeof(T).Name + " on " + Ui.Get(() => Top.GetType().Name));
+            return found;
+        }
+
+        // A list item is selected, anything else is tapped, as the finger does
+        protected void Choose(string text)
+        {
+            var label = On<Label>(l => l.Text == text);
+            var cell = Ui.Get(() => { Element e = label; while (e != null && !(e is Cell)) e = e.Parent; return (Cell)e; });
+            if (cell != null) Ui.Do(() => ((ListView)cell.Parent).SelectedItem = cell.BindingContext);
+            else Tap(label);
+        }
+
+        protected void Press(string text) { var button = On<Button>(b => b.Text == text); Ui.Do(() => button.SendClicked()); }
+        protected void Ok() { Tap(Find<Label>("okLabel")); }
 
         protected T Find<T>(string name) where T : Element
         {
@@ -201,6 +231,23 @@ namespace IMPClient.Tests
             App app = null;
             Ui.Do(() => { app = new App(); Application.Current = app; app.SendStart(); });
             return app;
+        }
+
+        // From the home page: its sign-in item, then LoginPage's form
+        protected void LogIn(string user, string password)
+        {
+            Choose("تسجيل الدخول");
+            Type("username", user); Type("butPassword", password); Click("LoginButton");
+        }
+
+        // Start, log in, then on to the main menu (welcome or default service page)
+        protected void SignIn(string user, string password)
+        {
+            Start();
+            LogIn(user, password);
+            if (Top is IMPClient_V1._0.Views.ExtraMenu.WelcomePage) Press("OK");
+            else Ok();
+            Assert.IsType<IMPClient_V1._0.Views.Services.MainMenuPage>(Top);
         }
     }
 }

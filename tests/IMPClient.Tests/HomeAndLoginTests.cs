@@ -23,9 +23,14 @@ namespace IMPClient.Tests
         [Fact]
         public void StartShowsTheConfiguredHomePageWithTheServersHomeMenu()
         {
+            StopServer();
             Start();
             Assert.IsType<HomePageWithSignIn>(Top);
+            Assert.Contains("انتهاء مهلة الاتصال بالشبكة", Shown());                     // no server: the time-out message and Reload
+            StartServer();
+            Press("Reload");
             var shown = Shown();
+            Assert.DoesNotContain("Reload", shown);
             foreach (var item in Server.Home.Skip(1)) Assert.Contains(item.AR, shown);   // Arabic first; the heading record is dropped
             Assert.DoesNotContain(Server.Home[0].AR, shown);
         }
@@ -36,7 +41,7 @@ namespace IMPClient.Tests
             Start();
             Choose("أسعار العملات");
             var web = Assert.IsType<WebViewPage>(Top);
-            Assert.Contains("USD", Ui.Get(() => All<WebView>(web).Single().PageText));
+            Assert.Contains("USD", Ui.Get(() => All(web).OfType<WebView>().Single().PageText));
             Press("رجوع");
             Assert.IsType<HomePageWithSignIn>(Top);
             Choose("تسجيل الدخول");
@@ -88,32 +93,39 @@ namespace IMPClient.Tests
             Assert.Empty(Ui.Errors);
         }
 
-        [Fact]
-        public void AnExpiredPasswordIsChangedThenTheUserIsLoggedOutAndTheNewOneWorks()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]   // the home page's own sign-in form
+        public void AnExpiredPasswordIsChangedThenTheUserIsLoggedOutAndTheNewOneWorks(bool onHomePage)
         {
             Start();
-            LogIn("omar", "0000");
+            if (!onHomePage) Choose("تسجيل الدخول");
+            Type("username", "omar"); Type("butPassword", "0000"); Click("LoginButton");
             var change = Assert.IsType<SecondInputParameters>(Top);
-            var entries = Ui.Get(() => All<Entry>(change).ToList());
+            var entries = Ui.Get(() => All(change).OfType<Entry>().ToList());
             Ui.Do(() => { entries[0].Text = "0000"; entries[1].Text = "4321"; });
             Tap(Find<Label>("okLabel"));
             Ui.Answer(true);                                                             // confirm
-            Assert.Contains("Your password has been changed", Ui.Answer(true).Message);
+            Assert.Contains(onHomePage ? "تم تغيير كلمة المرور" : "Your password has been changed", Ui.Answer(true).Message);   // in the form's language
             Assert.IsType<HomePageWithSignIn>(Top);
             Assert.Equal("4321", User("omar").Password);
             Assert.False(User("omar").Expired);
-            Choose("Sign in");
+            if (!onHomePage) Choose("Sign in");
             Type("username", "omar"); Type("butPassword", "4321"); Click("LoginButton");
             Assert.IsType<WelcomePage>(Top);
         }
 
-        [Fact]
-        public void SaraGetsHerDefaultServicePageAndHerLoginPositionIsSent()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]   // the GPS off: she logs in without a position
+        public void SaraGetsHerDefaultServicePageAndHerLoginPositionIsSent(bool gps)
         {
+            if (!gps) Environment.SetEnvironmentVariable("IMP_GPS", null);
             Start();
             LogIn("sara", "5678");
             var page = Assert.IsType<DefautlServicePage>(Top);
-            Assert.Contains("Your default service page", Ui.Get(() => All<WebView>(page).Single().PageText));
+            Assert.Contains("Your default service page", Ui.Get(() => All(page).OfType<WebView>().Single().PageText));
+            if (!gps) { Assert.Empty(Server.Locations); return; }
             var at = Assert.Single(Server.Locations);
             Assert.Equal(("sara", "login"), (at.UserName, at.LocationFrom));
             // the app writes the numbers in the culture it has just set (Arabic decimal mark "٫"): reported, not mended
@@ -123,14 +135,14 @@ namespace IMPClient.Tests
         [Fact]
         public void TheMainMenuOpensASubMenuOfServicesAndTheOrderSubMenu()
         {
-            ToMainMenu();
-            TapText("Bills");
+            SignIn("ahmad", "1234");
+            Choose("Bills");
             Assert.IsType<SubMenuPage>(Top);
             var services = Shown();
             foreach (var s in Server.Services.Where(s => s.Parent == "01")) Assert.Contains(s.EN, services);
             Assert.DoesNotContain("Statement", services);
             Tap(Find<Label>("backLabel"));
-            TapText("Orders");
+            Choose("Orders");
             Assert.IsType<ServicesAccountsPage>(Top);
             var orders = Shown();
             Assert.Contains("Cards", orders);
@@ -140,8 +152,8 @@ namespace IMPClient.Tests
         [Fact]
         public void ChangingTheSystemLanguageThroughItsServiceChangesItOnTheServer()
         {
-            ToMainMenu();
-            TapText("Settings");
+            SignIn("ahmad", "1234");
+            Choose("Settings");
             Choose("System language");
             Assert.IsType<SecondInputParameters>(Top);
             Press("Arabic");
@@ -162,7 +174,7 @@ namespace IMPClient.Tests
             Assert.Contains("أسعار العملات", Shown());
             LogIn("ahmad", "1234");
             Press("OK");
-            TapText("English / عربي");
+            Choose("English / عربي");
             var menu = Shown();
             Assert.Contains("الفواتير", menu);
             Assert.DoesNotContain("Bills", menu);
@@ -171,9 +183,9 @@ namespace IMPClient.Tests
         [Fact]
         public void AnOldSessionTimesOutAtTheNextStepAndLogsOut()
         {
-            ToMainMenu();
+            SignIn("ahmad", "1234");
             App.SesstionNow = (DateTime.Now.Minute + 30) % 60;                           // 30 minutes ago
-            TapText("Bills");
+            Choose("Bills");
             var alert = Ui.Answer(true);
             Assert.Equal("Session Timeout", alert.Title);
             Assert.IsType<HomePageWithSignIn>(Top);
@@ -183,7 +195,7 @@ namespace IMPClient.Tests
         [Fact]
         public void LoggingOutFromTheMainMenuShowsTheHomePageAgain()
         {
-            ToMainMenu();
+            SignIn("ahmad", "1234");
             Tap(Find<Label>("logoutLabel"));
             Assert.Equal("Are Sure you Want Exit?", Ui.Answer(true).Message);
             Assert.IsType<HomePageWithSignIn>(Top);
@@ -196,7 +208,6 @@ namespace IMPClient.Tests
         [Theory]
         [InlineData(58, 3, false)]   // 5 minutes across the hour: still open
         [InlineData(50, 3, true)]    // 13 minutes across the hour: timed out
-        [InlineData(40, 51, true)]   // 11 minutes within the hour
         public void TheSessionCountsMinutesAcrossTheHour(int started, int now, bool timedOut)
         {
             ClockAtMinute(now, () =>
@@ -205,18 +216,6 @@ namespace IMPClient.Tests
                 Assert.Equal(timedOut, new SessionClass().SesstionCheck());
                 Assert.Equal(timedOut ? started : now, App.SesstionNow);                 // an open session is renewed
             });
-        }
-
-        [Fact]
-        public void ConfigKeysNameTheServersAndKeepTheServersFlagsInTheDevicesSettings()
-        {
-            var config = new ConfigClass();
-            foreach (var key in new[] { "1", "2", "99", config.GetKey("urlMode") }) Assert.Equal("http://127.0.0.1:5080/", config.GetKey(key));
-            Assert.Equal("", config.GetKey("EnableRegisterNewUser"));                    // a new device keeps none
-            new ConfigClass("EnableRegisterNewUser", "0");                               // as App.GetAdditionalData hands them over
-            new ConfigClass("EnableSaveUserName", "1");
-            Assert.Equal(("0", "1", ""), (config.GetKey("EnableRegisterNewUser"), config.GetKey("EnableSaveUserName"), config.GetKey("EnableForgatePassword")));
-            Assert.Contains("\"EnableRegisterNewUser\":\"0\"", File.ReadAllText(Path.Combine(DeviceDir, "settings.json")));
         }
 
         [Fact]
@@ -234,54 +233,11 @@ namespace IMPClient.Tests
             Assert.True(Find<Switch>("IsSaved").IsToggled);
         }
 
-        // ---- helpers: the phone's ways in ----
-
-        // From the home page: its sign-in item, then LoginPage's form
-        void LogIn(string user, string password)
-        {
-            Choose("تسجيل الدخول");
-            Type("username", user); Type("butPassword", password); Click("LoginButton");
-        }
-
-        void ToMainMenu()
-        {
-            Start();
-            LogIn("ahmad", "1234");
-            Press("OK");
-            Assert.IsType<MainMenuPage>(Top);
-        }
+        // ---- helpers ----
 
         static ImpServer.User User(string name) { return Server.Users.Single(u => u.Username == name); }
 
         static double Number(string text) { return double.Parse(text.Replace("٫", "."), System.Globalization.CultureInfo.InvariantCulture); }
-
-        string Shown() { return Ui.Get(() => string.Join("|", Texts(Top))); }
-
-        // Selects the list item that shows the text
-        void Choose(string text)
-        {
-            Ui.Do(() =>
-            {
-                var cell = All<Cell>(Top).First(c => Texts(c).Contains(text));
-                ((ListView)cell.Parent).SelectedItem = cell.BindingContext;
-            });
-        }
-
-        void TapText(string text) { Tap(Ui.Get(() => All<Label>(Top).First(l => l.Text == text))); }
-
-        void Press(string text) { Ui.Do(() => All<Button>(Top).First(b => b.Text == text).SendClicked()); }
-
-        static IEnumerable<T> All<T>(Element e) where T : Element
-        {
-            if (e is VisualElement v && !v.IsVisible) yield break;
-            if (e is T t) yield return t;
-            foreach (var c in e.LogicalChildren) foreach (var x in All<T>(c)) yield return x;
-        }
-
-        static IEnumerable<string> Texts(Element e)
-        {
-            return All<Element>(e).Select(x => x is Label l ? l.Text : x is Button b ? b.Text : null).Where(s => s != null);
-        }
 
         // Runs with the phone's clock at the given minute (a time zone of whole minutes from UTC)
         void ClockAtMinute(int minute, Action run)

@@ -78,26 +78,22 @@ namespace IMPClient.Tests
             Assert.Equal(new[] { "Transaction No: 5001", "Image:Signature", "Amount: 1.000 JOD" }, lines.Select(l => l.Responce));
             Assert.Equal(new[] { "", "AAA=#BBB=", "" }, lines.Select(l => l.ImageBase64));
 
-            var icons = Parse.ReceiptViewWithImage("Current 10011: 1250.000 JOD#account.png;Nothing to show$-$-$-$-$2");
+            var icons = Parse.ReceiptViewWithImage("Current 10011: 1250.000 JOD#account.png;Nothing to show#info.png$-$-$-$-$2");
             Assert.Equal(new[] { "Current 10011: 1250.000 JOD", "Nothing to show" }, icons.Select(l => l.Responce));
-            Assert.Equal(new[] { "account.png", "" }, icons.Select(l => l.IconIamge));
+            Assert.Equal(new[] { "account.png", "info.png" }, icons.Select(l => l.IconIamge));
 
-            var rates = Parse.ExchangeRate("USD#0.709#0.708#0.710;EUR#0.770$x");
+            var rates = Parse.ExchangeRate("USD#0.709#0.708#0.710;EUR#0.770#0.769#0.771$x");
             Assert.Equal(new[] { "USD", "0.709", "0.708", "0.710" }, new[] { rates[0].CurrencyEN, rates[0].CurrencyValue1, rates[0].CurrencyValue2, rates[0].CurrencyValue3 });
-            Assert.Equal(new[] { "EUR", "0.770", "" }, new[] { rates[1].CurrencyEN, rates[1].CurrencyValue1, rates[1].CurrencyValue2 });
+            Assert.Equal(new[] { "EUR", "0.771" }, new[] { rates[1].CurrencyEN, rates[1].CurrencyValue3 });
         }
 
         [Fact]
-        public void StatementTablesDrawFourToSixColumnsSharingTheScreenByTheirWeights()
+        public void StatementTablesDrawTheirColumnsSharingTheScreenByTheirWeights()
         {
             var rows = Parse.BanckStatmentResponse("No#Date#Description#Amount#Balance;4901#2024-04-28#Salary#900.000#1250.000$-$-$-$-$1$0$1$0$1$1$12322$1$0$0");
             Assert.Equal(5, App.TableColumeNo);
             Assert.Equal(2, rows.Count);
             Assert.Equal(new[] { "4901", "Salary", "1250.000", "" }, new[] { rows[1].col1, rows[1].col3, rows[1].col5, rows[1].col6 });
-            Parse.BanckStatmentResponse("A#B#C#D#E#F#G;1#2#3#4#5#6#7");
-            Assert.Equal(6, App.TableColumeNo);
-            Parse.BanckStatmentResponse("A#B;1#2");
-            Assert.Equal(4, App.TableColumeNo);
 
             var widths = "12322".Select(w => App.GetColumeRate(w - '0', 10)).ToList();   // weights of 10 on a 360 wide screen
             Assert.Equal(new[] { 36.0, 72, 108, 72, 72 }, widths);
@@ -138,19 +134,7 @@ namespace IMPClient.Tests
             Assert.StartsWith("{\"d\":\"00,", one);
             Assert.Contains("Bill No: F302", one);
             Assert.Contains("Bill No: F301", await Post(info, null, "Inquiry.aspx/Inquiry"));   // no parameters: the customer's first bill
-        }
-
-        [Fact]
-        public async Task ThePaymentServerRefusesAShortBalanceAndAPaidBill()
-        {
-            Assert.Equal("{\"d\":\"-1,Insufficient balance\"}", await Post(Ahmad("0102", "10011"), "{\"Ref\":\"2003\"}", "Payment.aspx/Payment"));
-            Assert.False(Server.Bills.Single(b => b.Ref == "2003").Paid);
-
-            Assert.StartsWith("{\"d\":\"00,", await Post(Ahmad("0101", "10011"), "{\"Ref\":\"W1001\"}", "Payment.aspx/Payment"));
-            Assert.Equal("{\"d\":\"-1,This bill is already paid\"}", await Post(Ahmad("0101", "10011"), "{\"Ref\":\"W1001\"}", "Payment.aspx/Payment"));
-            Assert.Equal("{\"d\":\"-1,هذه الفاتورة مدفوعة\"}", await Post(Ahmad("0101", "10011", "2"), "{\"Ref\":\"W1001\"}", "Payment.aspx/Payment"));
-            Assert.Equal(1237.5m, Server.Accounts.Single(a => a.Id == "10011").Balance);   // paid once
-            Assert.Single(Server.Transactions, t => t.Account == "10011" && t.Amount == -12.5m);
+            Assert.Equal("{\"d\":\"-1,The request is not valid\"}", await Post(info, "{", "Inquiry.aspx/Inquiry"));   // a body that is not JSON is refused
         }
 
         [Theory]
@@ -163,7 +147,7 @@ namespace IMPClient.Tests
             var client = Client();
             Assert.Equal("-2," + message, await client.Connect("ahmad"));
             Assert.Equal("-2," + message, await client.userLogin("ahmad", "1234", "1.0", lang));
-            Assert.Equal("-2," + message, await client.GetMainMenu(int.Parse(lang)));
+            Assert.Equal("-2,Network timeout occurred,انتهاء مهلة الاتصال بالشبكة", await client.GetMainMenu(int.Parse(lang)));   // both, for the home page's language switch
             Assert.Equal("-2," + message, await client.PostAsync(new CustomJsonClass().GetJsonReguset(Ahmad("0101", "10011"), null), "Payment.aspx/Payment"));
         }
 

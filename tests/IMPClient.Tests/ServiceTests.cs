@@ -18,38 +18,8 @@ namespace IMPClient.Tests
     {
         const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/x8AAwMCAO+ip1sAAAAASUVORK5CYII=";
 
-        // Start, "Sign in" on the home menu, LoginPage, then on to the main menu (welcome or default service page)
-        void SignIn(string user, string password)
-        {
-            Start();
-            Ui.Do(() => { var list = All(Top).OfType<ListView>().First(); list.SelectedItem = list.ItemsSource.Cast<IMPClient.Model.menuItem>().First(m => m.key == "0" && m.URL == "login"); });
-            Assert.IsType<LoginPage>(Top);
-            Type("username", user); Type("butPassword", password); Click("LoginButton");
-            if (Top is WelcomePage) Ui.Do(() => All(Top).OfType<Button>().Single().SendClicked());
-            else Tap(Find<Label>("okLabel"));
-            Assert.IsType<MainMenuPage>(Top);
-        }
-
-        List<string> Shown() { return Ui.Get(() => All(Top).OfType<Label>().Select(l => l.Text).Where(t => t != null).ToList()); }
         List<string> Icons() { return Ui.Get(() => All(Top).OfType<Image>().Select(i => i.Source?.ToString()).ToList()); }
-        T On<T>(Func<T, bool> which) where T : Element
-        {
-            var found = Ui.Get(() => All(Top).OfType<T>().FirstOrDefault(which));
-            Assert.True(found != null, "no such " + typeof(T).Name + " on " + Ui.Get(() => Top.GetType().Name));
-            return found;
-        }
-
-        // A list item is selected, anything else is tapped, as the finger does
-        void Choose(string text)
-        {
-            var label = On<Label>(l => l.Text == text);
-            var cell = Ui.Get(() => { Element e = label; while (e != null && !(e is Cell)) e = e.Parent; return (Cell)e; });
-            if (cell != null) Ui.Do(() => ((ListView)cell.Parent).SelectedItem = cell.BindingContext);
-            else Tap(label);
-        }
-        void Ok() { Tap(Find<Label>("okLabel")); }
         void Fill(string placeholder, string text) { var entry = On<Entry>(x => x.Placeholder == placeholder); Ui.Do(() => entry.Text = text); }
-        void Press(string text) { var button = On<Button>(b => b.Text == text); Ui.Do(() => button.SendClicked()); }
         static byte[] Bytes(ImageSource source) { var m = new MemoryStream(); ((StreamImageSource)source).Stream().CopyTo(m); return m.ToArray(); }
 
         void PayTheWaterBill()
@@ -105,9 +75,12 @@ namespace IMPClient.Tests
             Assert.IsType<SecondInputParameters>(Top);
             Fill("To account", "10012"); Fill("Amount", "100");
             var date = On<DatePicker>(x => true); Ui.Do(() => date.Date = new DateTime(2024, 6, 1));
-            Press("Rent");
             var pad = On<SignaturePad.Forms.SignaturePadView>(x => true);
             Ui.Do(() => pad.AddStroke(new System.Drawing.PointF(2, 2), new System.Drawing.PointF(30, 20)));
+            Ok();
+            Assert.Equal("please select one of this choices", Ui.Answer(true).Message);  // no Purpose chosen: nothing is asked or sent
+            Assert.Null(Ui.OpenAlert);
+            Press("Rent");
             Ok();
             Ui.Answer(false);                                                            // not confirmed: nothing moves
             Assert.IsType<SecondInputParameters>(Top);

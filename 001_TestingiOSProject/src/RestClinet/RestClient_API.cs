@@ -65,31 +65,13 @@ namespace IMPClient.RestClinet
                 }
                 catch (Exception ex)
                 {
-                    if (Lang_Id == 1)
-                    {
-                        MessageTimeOut = "Network timeout occurred";
-
-                    }
-                    else
-                    {
-                        MessageTimeOut = "انتهاء مهلة الاتصال بالشبكة";
-
-                    }
+                    MessageTimeOut = "Network timeout occurred,انتهاء مهلة الاتصال بالشبكة";
                     return "-2," + MessageTimeOut;
                 }
             }
             else
             {
-                if (Lang_Id == 1)
-                {
-                    MessageNoInternet = "The internet is disconnected on your device!";
-
-                }
-                else
-                {
-                    MessageNoInternet = "الرجاء مراجعة اتصال الجهاز بالانترنت";
-
-                }
+                MessageNoInternet = "The internet is disconnected on your device!,الرجاء مراجعة اتصال الجهاز بالانترنت";
                 return "-2," + MessageNoInternet;
             }
         }

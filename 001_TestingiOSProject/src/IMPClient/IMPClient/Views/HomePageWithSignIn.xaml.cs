@@ -386,6 +386,11 @@ namespace IMPClient_V1._0.Views
                                 AccountInfo[5] = "0520";
                                 AccountInfo[6] = "";
                                 AccountInfo[7] = "00000101000";
+                                AccountInfo[9] = "95";
+                                AccountInfo[3] = welcome[36];
+                                AccountInfo[2] = new ConfigClass().GetKey("urlMode");
+                                App.SesstionNow = new SessionClass().getTime();
+                                App.IsPasswordExpared = true;
                                 SecondInputParameters secondInputParameters = new SecondInputParameters(AccountInfo);
                                 await Navigation.PushModalAsync(secondInputParameters);
                                 return;

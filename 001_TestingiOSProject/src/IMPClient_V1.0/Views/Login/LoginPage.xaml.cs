@@ -182,11 +182,11 @@ namespace IMPClient_V1._0.Views.Login
                                         App.RunTransactionLocation = true;
                                     if (servers[1].Equals("1"))
                                     {
-                                        RunLocationTOLogin = true;
                                         Plugin.Geolocator.Abstractions.IGeolocator locator = Plugin.Geolocator.CrossGeolocator.Current;
                                         locator.DesiredAccuracy = 50;
                                         var position1 = await locator.GetPositionAsync(timeoutMilliseconds: 10000);
                                         position = position1;
+                                        RunLocationTOLogin = true;
                                     }
                                 }
                                 catch (Exception) { }

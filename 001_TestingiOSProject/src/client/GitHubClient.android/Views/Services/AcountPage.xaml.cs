@@ -393,10 +393,10 @@ namespace IMPClient_V1._0.Views.Services
                         }
                         else if (accountInfo[7][6].Equals('1'))// inquery
                         {
-                            string firstParameter = "{";
+                            string firstParameter = "";
                             if (accountInfo[7][1].Equals('1'))// if account input need more parameters
                             {
-                                firstParameter += accountInfo[8];
+                                firstParameter = "{" + accountInfo[8];
                                 firstParameter = firstParameter.Remove(firstParameter.Length - 1);
                                 firstParameter += "}";                                
                                 min = firstParameter;

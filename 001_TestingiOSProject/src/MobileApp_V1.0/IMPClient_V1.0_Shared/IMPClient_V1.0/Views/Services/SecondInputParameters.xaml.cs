@@ -634,6 +634,7 @@ namespace IMPClient_V1._0.Views.Services
                     {
                         if (languageID.Equals("-1"))
                         {
+                            NoError = false;
                             await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, new txtClass(AccountInfo[4]).NoSelectedItem, new txtClass(AccountInfo[4]).okBtn);
 
                         }
@@ -650,6 +651,7 @@ namespace IMPClient_V1._0.Views.Services
                     {
                         if (languageID.Equals("-1"))
                         {
+                            NoError = false;
                             await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, new txtClass(AccountInfo[4]).NoSelectedItem, new txtClass(AccountInfo[4]).okBtn);
 
                         }
