@@ -36,7 +36,7 @@ namespace IMPClient.ViewModel
         public void getLocation()
         {
             IGPS gps = DependencyService.Get<IGPS>();
-            if (gps != null && !gps.CheckGPS())
+            if (!gps.CheckGPS())
                 gps.EnableGPS();
         }
 
@@ -69,9 +69,7 @@ namespace IMPClient.ViewModel
             List<menuItem> list = new List<menuItem>();
             foreach (string[] f in Records(response))
             {
-                int id;
-                int.TryParse(f[0], out id);
-                list.Add(new menuItem { ID = id, LabelNameAR = Field(f, 1), LabelNameEN = Field(f, 2), imageIcon = Field(f, 3), imageIconURL = Field(f, 4), key = Field(f, 5), key1 = Field(f, 6), key2 = Field(f, 7), URL = Field(f, 8) });
+                list.Add(new menuItem { ID = int.Parse(f[0]), LabelNameAR = f[1], LabelNameEN = f[2], imageIcon = f[3], imageIconURL = f[4], key = f[5], key1 = f[6], key2 = f[7], URL = f[8] });
             }
             return list;
         }
@@ -117,12 +115,12 @@ namespace IMPClient.ViewModel
             foreach (string[] f in Records(response))
             {
                 List<paramterValue> values = new List<paramterValue>();
-                foreach (string value in Field(f, 8).Split('|'))
+                foreach (string value in f[8].Split('|'))
                 {
                     if (string.IsNullOrEmpty(value))
                         continue;
                     string[] v = value.Split('*');
-                    values.Add(new paramterValue { value = v[0], ArabicLabel = Field(v, 1), EnglishLabel = Field(v, 2) });
+                    values.Add(new paramterValue { value = v[0], ArabicLabel = v[1], EnglishLabel = v[2] });
                 }
                 list.Add(new ServicesParametersInput
                 {
@@ -189,7 +187,7 @@ namespace IMPClient.ViewModel
             List<ReceiptResponse> list = new List<ReceiptResponse>();
             foreach (string[] f in Records(response))
             {
-                list.Add(new ReceiptResponse { Responce = f[0], IconIamge = Field(f, 1) });
+                list.Add(new ReceiptResponse { Responce = f[0], IconIamge = f[1] });
             }
             return list;
         }
@@ -199,12 +197,10 @@ namespace IMPClient.ViewModel
         {
             List<table4Col> list = new List<table4Col>();
             List<string[]> rows = Records(response);
-            //the page draws 4 to 6 columns
-            if (rows.Count > 0)
-                App.TableColumeNo = Math.Max(4, Math.Min(6, rows[0].Length));
+            App.TableColumeNo = rows[0].Length;
             foreach (string[] f in rows)
             {
-                list.Add(new table4Col { col1 = Field(f, 0), col2 = Field(f, 1), col3 = Field(f, 2), col4 = Field(f, 3), col5 = Field(f, 4), col6 = Field(f, 5) });
+                list.Add(new table4Col { col1 = f[0], col2 = f[1], col3 = f[2], col4 = f[3], col5 = Field(f, 4), col6 = Field(f, 5) });
             }
             return list;
         }
@@ -215,7 +211,7 @@ namespace IMPClient.ViewModel
             List<ExchangeRateModel> list = new List<ExchangeRateModel>();
             foreach (string[] f in Records(response))
             {
-                list.Add(new ExchangeRateModel { CurrencyEN = f[0], CurrencyValue1 = Field(f, 1), CurrencyValue2 = Field(f, 2), CurrencyValue3 = Field(f, 3) });
+                list.Add(new ExchangeRateModel { CurrencyEN = f[0], CurrencyValue1 = f[1], CurrencyValue2 = f[2], CurrencyValue3 = f[3] });
             }
             return list;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using FFImageLoading;
 using FFImageLoading.Work;
 using FFImageLoading.Forms;
 

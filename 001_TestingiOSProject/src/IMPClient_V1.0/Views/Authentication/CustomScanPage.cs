@@ -16,9 +16,6 @@ namespace IMPClient.Views.Authentication
             zxing.OnScanResult += (result) =>
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    if (!zxing.IsScanning)
-                        return;
-                    zxing.IsScanning = false;
                     App.QrData = result.Text;
                     await Navigation.PopModalAsync();
                 });
