@@ -1,12 +1,9 @@
 // Stand-in for Xamarin.Forms (core): bindable objects, element tree, styles, application, pages, navigation, alerts, MessagingCenter, DependencyService, Device.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms
@@ -15,9 +12,7 @@ namespace Xamarin.Forms
     {
         public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
 
-        public string PropertyName { get; private set; }
         public Type ReturnType { get; private set; }
-        public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
         internal BindingPropertyChangedDelegate Changed;
 
@@ -25,37 +20,27 @@ namespace Xamarin.Forms
         {
             if (defaultValue == null && returnType.IsValueType)
                 defaultValue = Activator.CreateInstance(returnType);
-            return new BindableProperty { PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultValue = defaultValue, Changed = propertyChanged };
+            return new BindableProperty { ReturnType = returnType, DefaultValue = defaultValue, Changed = propertyChanged };
         }
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null, BindingPropertyChangedDelegate propertyChanged = null)
         {
             return Create(propertyName, returnType, declaringType, defaultValue, propertyChanged);
         }
-
-        public override string ToString() { return PropertyName; }
     }
 
     public class Binding
     {
-        public Binding() { }
         public Binding(string path) { Path = path; }
         public string Path { get; set; }
-        public object Source { get; set; }
     }
 
-    public abstract class BindableObject : INotifyPropertyChanged
+    public abstract class BindableObject
     {
         readonly Dictionary<BindableProperty, object> values = new Dictionary<BindableProperty, object>();
         readonly Dictionary<BindableProperty, Binding> bindings = new Dictionary<BindableProperty, Binding>();
         object bindingContext;
         internal bool ownContext;
-
-        // XAML values that are only kept (markup extensions, unknown attached properties), by attribute name
-        public Dictionary<string, object> KeptValues { get; } = new Dictionary<string, object>();
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler BindingContextChanged;
 
         public object GetValue(BindableProperty property)
         {
@@ -72,13 +57,6 @@ namespace Xamarin.Forms
                 return;
             if (property.Changed != null)
                 property.Changed(this, old, value);
-            OnPropertyChanged(property.PropertyName);
-        }
-
-        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            if (PropertyChanged != null)
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public object BindingContext
@@ -95,26 +73,18 @@ namespace Xamarin.Forms
             OnBindingContextChanged();
         }
 
-        protected virtual void OnBindingContextChanged()
-        {
-            if (BindingContextChanged != null)
-                BindingContextChanged(this, EventArgs.Empty);
-        }
+        protected virtual void OnBindingContextChanged() { }
 
         public void SetBinding(BindableProperty targetProperty, string path)
         {
-            SetBinding(targetProperty, new Binding(path));
-        }
-
-        public void SetBinding(BindableProperty targetProperty, Binding binding)
-        {
+            var binding = new Binding(path);
             bindings[targetProperty] = binding;
             ApplyBinding(targetProperty, binding);
         }
 
         void ApplyBinding(BindableProperty property, Binding binding)
         {
-            object value = binding.Source ?? bindingContext;
+            object value = bindingContext;
             if (value == null)
                 return;
             foreach (var part in (binding.Path ?? ".").Split('.'))
@@ -203,7 +173,6 @@ namespace Xamarin.Forms
         public string Name { get; private set; }
     }
 
-    [ContentProperty("Value")]
     public class Setter
     {
         public BindableProperty Property { get; set; }
@@ -224,15 +193,11 @@ namespace Xamarin.Forms
         }
     }
 
-    public class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
+    public class ResourceDictionary
     {
         readonly Dictionary<string, object> items = new Dictionary<string, object>();
         public object this[string key] { get => items[key]; set => items[key] = value; }
         public void Add(string key, object value) { items.Add(key, value); }
-        public bool ContainsKey(string key) { return items.ContainsKey(key); }
-        public bool TryGetValue(string key, out object value) { return items.TryGetValue(key, out value); }
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() { return items.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
     }
 
     public class Application : Element
@@ -269,11 +234,9 @@ namespace Xamarin.Forms
     public interface INavigation
     {
         IReadOnlyList<Page> ModalStack { get; }
-        IReadOnlyList<Page> NavigationStack { get; }
         Task PushModalAsync(Page page);
         Task<Page> PopModalAsync();
         Task PushAsync(Page page);
-        Task<Page> PopAsync();
     }
 
     class NavigationProxy : INavigation
@@ -300,11 +263,6 @@ namespace Xamarin.Forms
         }
 
         public IReadOnlyList<Page> ModalStack => Modals.ToList();
-
-        public IReadOnlyList<Page> NavigationStack
-        {
-            get { var nav = Enclosing(); return nav == null ? new List<Page>() : nav.Stack.ToList(); }
-        }
 
         public Task PushModalAsync(Page page)
         {
@@ -336,14 +294,6 @@ namespace Xamarin.Forms
             nav.Push(page);
             return Task.CompletedTask;
         }
-
-        public Task<Page> PopAsync()
-        {
-            var nav = Enclosing();
-            if (nav == null)
-                throw new InvalidOperationException("PopAsync is not supported globally on Android, please use a NavigationPage.");
-            return Task.FromResult(nav.Pop());
-        }
     }
 
     public class AlertArguments
@@ -372,17 +322,14 @@ namespace Xamarin.Forms
         public ImageSource IconImageSource { get; set; }
         public IList<ToolbarItem> ToolbarItems { get; private set; }
 
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
-
         public Page() { ToolbarItems = new ElementCollection<ToolbarItem>(this); }
 
         protected virtual void OnAppearing() { }
         protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() { return false; }
 
-        public void SendAppearing() { OnAppearing(); if (Appearing != null) Appearing(this, EventArgs.Empty); }
-        public void SendDisappearing() { OnDisappearing(); if (Disappearing != null) Disappearing(this, EventArgs.Empty); }
+        public void SendAppearing() { OnAppearing(); }
+        public void SendDisappearing() { OnDisappearing(); }
         public bool SendBackButtonPressed() { return OnBackButtonPressed(); }
 
         public Task DisplayAlert(string title, string message, string cancel)
@@ -412,13 +359,11 @@ namespace Xamarin.Forms
 
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
         public static void SetHasNavigationBar(BindableObject page, bool value) { page.SetValue(HasNavigationBarProperty, value); }
-        public static bool GetHasNavigationBar(BindableObject page) { return (bool)page.GetValue(HasNavigationBarProperty); }
 
         public NavigationPage() { }
         public NavigationPage(Page root) { Stack.Add(root); root.Parent = this; }
 
         public Page CurrentPage => Stack.LastOrDefault();
-        public Page RootPage => Stack.FirstOrDefault();
 
         internal void Push(Page page)
         {
@@ -523,11 +468,6 @@ namespace Xamarin.Forms
             Raise(sender, message, typeof(TSender), typeof(TArgs), args);
         }
 
-        public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
-        {
-            Remove(subscriber, message, typeof(TSender), null);
-        }
-
         public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class
         {
             Remove(subscriber, message, typeof(TSender), typeof(TArgs));
@@ -546,7 +486,6 @@ namespace Xamarin.Forms
         static readonly List<Type> registered = new List<Type>();
         static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
 
-        public static void Register<T>() where T : class { lock (registered) registered.Add(typeof(T)); }
         public static void Register<T, TImpl>() where T : class where TImpl : class, T { lock (registered) registered.Add(typeof(TImpl)); }
 
         public static T Get<T>() where T : class
@@ -577,7 +516,7 @@ namespace Xamarin.Forms
         void OpenUriAction(Uri uri);
     }
 
-    public enum NamedSize { Default, Micro, Small, Medium, Large }
+    public enum NamedSize { Medium }
 
     public static class Device
     {
@@ -608,21 +547,7 @@ namespace Xamarin.Forms
                 PlatformServices.OpenUriAction(uri);
         }
 
-        public static double GetNamedSize(NamedSize size, Type targetElementType)
-        {
-            switch (size)
-            {
-                case NamedSize.Micro: return 10;
-                case NamedSize.Small: return 14;
-                case NamedSize.Medium: return 17;
-                case NamedSize.Large: return 22;
-                default: return 14;
-            }
-        }
-
-        public static double GetNamedSize(NamedSize size, Element targetElement)
-        {
-            return GetNamedSize(size, targetElement == null ? null : targetElement.GetType());
-        }
+        // Android's Medium, the only named size the app asks for
+        public static double GetNamedSize(NamedSize size, Type targetElementType) { return 17; }
     }
 }

@@ -37,14 +37,6 @@ namespace Xamarin.Forms
                 default: return Default;
             }
         }
-
-        public override string ToString()
-        {
-            if (A < 0)
-                return "Default";
-            Func<double, int> b = c => (int)Math.Round(c * 255);
-            return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", b(A), b(R), b(G), b(B));
-        }
     }
 
     public struct Thickness

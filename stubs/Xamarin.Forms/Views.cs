@@ -72,7 +72,7 @@ namespace Xamarin.Forms
         public void Activate() { if (Clicked != null) Clicked(this, EventArgs.Empty); }
     }
 
-    public enum ToolbarItemOrder { Default, Primary, Secondary }
+    public enum ToolbarItemOrder { Default, Primary }
 
     public class ToolbarItem : MenuItem
     {
@@ -128,15 +128,9 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid));
         public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid));
-        public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
-        public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
 
         public static void SetRow(BindableObject view, int value) { view.SetValue(RowProperty, value); }
         public static void SetColumn(BindableObject view, int value) { view.SetValue(ColumnProperty, value); }
-        public static void SetRowSpan(BindableObject view, int value) { view.SetValue(RowSpanProperty, value); }
-        public static void SetColumnSpan(BindableObject view, int value) { view.SetValue(ColumnSpanProperty, value); }
-        public static int GetRow(BindableObject view) { return (int)view.GetValue(RowProperty); }
-        public static int GetColumn(BindableObject view) { return (int)view.GetValue(ColumnProperty); }
 
         public class GridChildren : ElementCollection<View>
         {
@@ -163,9 +157,8 @@ namespace Xamarin.Forms
     public enum TextAlignment { Start, Center, End }
 
     [Flags]
-    public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
+    public enum FontAttributes { None = 0, Italic = 2 }
 
-    [ContentProperty("Text")]
     public class Label : View
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(Label));
@@ -199,26 +192,16 @@ namespace Xamarin.Forms
         public void SendClicked() { if (Clicked != null) Clicked(this, EventArgs.Empty); }
     }
 
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue) { OldTextValue = oldTextValue; NewTextValue = newTextValue; }
-        public string OldTextValue { get; private set; }
-        public string NewTextValue { get; private set; }
-    }
-
     public class Keyboard
     {
-        readonly string name;
-        Keyboard(string name) { this.name = name; }
-        public static Keyboard Default { get; } = new Keyboard("Default");
-        public static Keyboard Numeric { get; } = new Keyboard("Numeric");
-        public override string ToString() { return name; }
+        Keyboard() { }
+        public static Keyboard Default { get; } = new Keyboard();
+        public static Keyboard Numeric { get; } = new Keyboard();
     }
 
     public class InputView : View
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(InputView), null,
-            (b, o, n) => { var v = (InputView)b; if (v.TextChanged != null) v.TextChanged(v, new TextChangedEventArgs((string)o, (string)n)); });
+        public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(InputView));
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create("Placeholder", typeof(string), typeof(InputView));
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create("TextColor", typeof(Color), typeof(InputView), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(double), typeof(InputView), 14.0);
@@ -229,8 +212,6 @@ namespace Xamarin.Forms
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty); set => SetValue(KeyboardProperty, value); }
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
     }
 
     public class Entry : InputView
@@ -244,8 +225,7 @@ namespace Xamarin.Forms
 
     public class Picker : View
     {
-        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create("SelectedIndex", typeof(int), typeof(Picker), -1,
-            (b, o, n) => { var p = (Picker)b; if (p.SelectedIndexChanged != null) p.SelectedIndexChanged(p, EventArgs.Empty); });
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create("SelectedIndex", typeof(int), typeof(Picker), -1);
 
         public string Title { get; set; }
         public IList<string> Items { get; } = new List<string>();
@@ -260,36 +240,29 @@ namespace Xamarin.Forms
                 return SelectedIndex >= 0 && SelectedIndex < all.Count ? all[SelectedIndex] : null;
             }
         }
-
-        public event EventHandler SelectedIndexChanged;
     }
 
     public class DateChangedEventArgs : EventArgs
     {
-        public DateChangedEventArgs(DateTime oldDate, DateTime newDate) { OldDate = oldDate; NewDate = newDate; }
-        public DateTime OldDate { get; private set; }
+        public DateChangedEventArgs(DateTime newDate) { NewDate = newDate; }
         public DateTime NewDate { get; private set; }
     }
 
     public class DatePicker : View
     {
         public static readonly BindableProperty DateProperty = BindableProperty.Create("Date", typeof(DateTime), typeof(DatePicker), DateTime.Today,
-            (b, o, n) => { var p = (DatePicker)b; if (p.DateSelected != null) p.DateSelected(p, new DateChangedEventArgs((DateTime)o, (DateTime)n)); });
+            (b, o, n) => { var p = (DatePicker)b; if (p.DateSelected != null) p.DateSelected(p, new DateChangedEventArgs((DateTime)n)); });
 
         public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
         public event EventHandler<DateChangedEventArgs> DateSelected;
     }
 
-    public class ToggledEventArgs : EventArgs
-    {
-        public ToggledEventArgs(bool value) { Value = value; }
-        public bool Value { get; private set; }
-    }
+    public class ToggledEventArgs : EventArgs { }
 
     public class Switch : View
     {
         public static readonly BindableProperty IsToggledProperty = BindableProperty.Create("IsToggled", typeof(bool), typeof(Switch), false,
-            (b, o, n) => { var s = (Switch)b; if (s.Toggled != null) s.Toggled(s, new ToggledEventArgs((bool)n)); });
+            (b, o, n) => { var s = (Switch)b; if (s.Toggled != null) s.Toggled(s, new ToggledEventArgs()); });
 
         public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
         public Color OnColor { get; set; } = Color.Default;
@@ -303,7 +276,7 @@ namespace Xamarin.Forms
 
     public class BoxView : View { }
 
-    public enum Aspect { AspectFit, AspectFill, Fill }
+    public enum Aspect { AspectFit, AspectFill }
 
     public class Image : View
     {
@@ -326,7 +299,6 @@ namespace Xamarin.Forms
         public bool IsGroupHeader { get; internal set; }
     }
 
-    [ContentProperty("View")]
     public class ViewCell : Cell
     {
         View view;
@@ -338,18 +310,11 @@ namespace Xamarin.Forms
 
     public class SelectedItemChangedEventArgs : EventArgs
     {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex) { SelectedItem = selectedItem; SelectedItemIndex = selectedItemIndex; }
+        public SelectedItemChangedEventArgs(object selectedItem) { SelectedItem = selectedItem; }
         public object SelectedItem { get; private set; }
-        public int SelectedItemIndex { get; private set; }
     }
 
-    public class ItemTappedEventArgs : EventArgs
-    {
-        public ItemTappedEventArgs(object group, object item, int itemIndex) { Group = group; Item = item; ItemIndex = itemIndex; }
-        public object Group { get; private set; }
-        public object Item { get; private set; }
-        public int ItemIndex { get; private set; }
-    }
+    public class ItemTappedEventArgs : EventArgs { }
 
     public class ListView : View
     {
@@ -394,27 +359,10 @@ namespace Xamarin.Forms
                 if (Equals(selectedItem, value))
                     return;
                 selectedItem = value;
-                var items = Items().ToList();
-                int index = items.FindIndex(p => Equals(p.Value, value));
                 if (ItemSelected != null)
-                    ItemSelected(this, new SelectedItemChangedEventArgs(value, index));
+                    ItemSelected(this, new SelectedItemChangedEventArgs(value));
                 if (value != null && ItemTapped != null)
-                    ItemTapped(this, new ItemTappedEventArgs(index < 0 ? null : items[index].Key, value, index));
-            }
-        }
-
-        // (group, item) pairs in order; group is null without grouping
-        IEnumerable<KeyValuePair<object, object>> Items()
-        {
-            if (itemsSource == null)
-                yield break;
-            foreach (var entry in itemsSource)
-            {
-                if (!grouping)
-                    yield return new KeyValuePair<object, object>(null, entry);
-                else if (entry is IEnumerable)
-                    foreach (var item in (IEnumerable)entry)
-                        yield return new KeyValuePair<object, object>(entry, item);
+                    ItemTapped(this, new ItemTappedEventArgs());
             }
         }
 
@@ -452,28 +400,8 @@ namespace Xamarin.Forms
     public abstract class WebViewSource { public static implicit operator WebViewSource(string url) { return new UrlWebViewSource { Url = url }; } }
     public class UrlWebViewSource : WebViewSource { public string Url { get; set; } }
 
-    public enum WebNavigationEvent { Back = 1, Forward, NewPage, Refresh }
-    public enum WebNavigationResult { Success = 1, Cancel, Timeout, Failure }
-
-    public class WebNavigationEventArgs : EventArgs
-    {
-        protected WebNavigationEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) { NavigationEvent = navigationEvent; Source = source; Url = url; }
-        public WebNavigationEvent NavigationEvent { get; private set; }
-        public WebViewSource Source { get; private set; }
-        public string Url { get; private set; }
-    }
-
-    public class WebNavigatingEventArgs : WebNavigationEventArgs
-    {
-        public WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) : base(navigationEvent, source, url) { }
-        public bool Cancel { get; set; }
-    }
-
-    public class WebNavigatedEventArgs : WebNavigationEventArgs
-    {
-        public WebNavigatedEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url, WebNavigationResult result) : base(navigationEvent, source, url) { Result = result; }
-        public WebNavigationResult Result { get; private set; }
-    }
+    public class WebNavigatingEventArgs : EventArgs { }
+    public class WebNavigatedEventArgs : EventArgs { }
 
     public class WebView : View
     {
@@ -501,21 +429,18 @@ namespace Xamarin.Forms
         // Fetches the page in the background; the events are raised on the main thread
         async Task Load(UrlWebViewSource page)
         {
-            var asked = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, page, page.Url);
             var go = new TaskCompletionSource<bool>();
-            Device.BeginInvokeOnMainThread(() => { SendNavigating(asked); go.TrySetResult(!asked.Cancel); });
-            if (!await go.Task)
-                return;
+            Device.BeginInvokeOnMainThread(() => { SendNavigating(new WebNavigatingEventArgs()); go.TrySetResult(true); });
+            await go.Task;
             string text;
-            var result = WebNavigationResult.Success;
             try { text = await http.GetStringAsync(page.Url); }
-            catch (Exception ex) { text = ex.Message; result = WebNavigationResult.Failure; }
+            catch (Exception ex) { text = ex.Message; }
             Device.BeginInvokeOnMainThread(() =>
             {
                 if (source != page)
                     return;
                 PageText = text;
-                SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, page, page.Url, result));
+                SendNavigated(new WebNavigatedEventArgs());
             });
         }
     }

@@ -11,20 +11,18 @@ using System.Xml.Linq;
 
 namespace Xamarin.Forms.Xaml
 {
-    public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
+    public enum XamlCompilationOptions { Compile = 2 }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
     public sealed class XamlCompilationAttribute : Attribute
     {
-        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { XamlCompilationOptions = xamlCompilationOptions; }
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
+        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class XamlFilePathAttribute : Attribute
     {
-        public XamlFilePathAttribute(string filePath = "") { FilePath = filePath; }
-        public string FilePath { get; private set; }
+        public XamlFilePathAttribute(string filePath = "") { }
     }
 
     public class XamlParseException : Exception
@@ -73,9 +71,7 @@ namespace Xamarin.Forms.Xaml
     class Loader
     {
         public const string X = "http://schemas.microsoft.com/winfx/2009/xaml";
-        const string Forms = "http://xamarin.com/schemas/2014/forms";
-        static readonly string[] ignored = { "http://schemas.openxmlformats.org/markup-compatibility/2006", "http://xamarin.com/schemas/2014/forms/design" };
-        static readonly Dictionary<string, Type> xTypes = new Dictionary<string, Type> { { "String", typeof(string) }, { "Double", typeof(double) }, { "Int32", typeof(int) }, { "Boolean", typeof(bool) }, { "Object", typeof(object) } };
+        public const string Forms = "http://xamarin.com/schemas/2014/forms";
 
         readonly object root;
         readonly Type page;
@@ -83,29 +79,14 @@ namespace Xamarin.Forms.Xaml
 
         public Loader(object root, Type page, Dictionary<string, object> scope) { this.root = root; this.page = page; this.scope = scope; }
 
-        public static Type ResolveType(XName name, XObject at, Assembly local)
+        // The project's XAML uses the Forms types only
+        public static Type ResolveType(XName name, XObject at)
         {
-            Type type = null;
-            var ns = name.NamespaceName;
-            if (ns == Forms)
-                type = typeof(Element).Assembly.GetType("Xamarin.Forms." + name.LocalName);
-            else if (ns == X)
-                xTypes.TryGetValue(name.LocalName, out type);
-            else if (ns.StartsWith("clr-namespace:") || ns.StartsWith("using:"))
-            {
-                var parts = ns.Substring(ns.IndexOf(':') + 1).Split(';');
-                var full = parts[0] + "." + name.LocalName;
-                var asm = parts.Where(p => p.StartsWith("assembly=")).Select(p => p.Substring(9)).FirstOrDefault();
-                type = asm != null ? Assembly.Load(new AssemblyName(asm)).GetType(full) : local.GetType(full);
-                if (type == null)
-                    type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(full)).FirstOrDefault(t => t != null);
-            }
+            var type = name.NamespaceName == Forms ? typeof(Element).Assembly.GetType("Xamarin.Forms." + name.LocalName) : null;
             if (type == null)
                 throw new XamlParseException("Unknown type " + name, at);
             return type;
         }
-
-        Type TypeOf(XName name, XObject at) { return ResolveType(name, at, page.Assembly); }
 
         // The most derived property of that name (a `new` property hides the base one)
         static PropertyInfo Property(Type type, string name)
@@ -127,14 +108,7 @@ namespace Xamarin.Forms.Xaml
 
         object Create(XElement el, object parent)
         {
-            var type = TypeOf(el.Name, el);
-            if (type == typeof(DataTemplate))
-            {
-                var inner = el.Elements().Single();
-                return new DataTemplate(() => new Loader(root, page, null).Create(inner, null));
-            }
-            if (!el.HasElements && el.Value.Trim().Length > 0 && ContentProperty(type) == null)
-                return Converter.FromString(el.Value.Trim(), type, el);
+            var type = ResolveType(el.Name, el);
             var ctor = type.GetConstructor(Type.EmptyTypes);
             object obj;
             var used = new List<string>();
@@ -163,7 +137,7 @@ namespace Xamarin.Forms.Xaml
             foreach (var attr in el.Attributes().OrderBy(a => a.Name.LocalName == "Property" ? 0 : 1))
             {
                 var ns = attr.Name.NamespaceName;
-                if (attr.IsNamespaceDeclaration || ignored.Contains(ns) || (used != null && used.Contains(attr.Name.LocalName)))
+                if (attr.IsNamespaceDeclaration || (used != null && used.Contains(attr.Name.LocalName)))
                     continue;
                 if (ns == X)
                     SetDirective(obj, attr);
@@ -172,20 +146,14 @@ namespace Xamarin.Forms.Xaml
             }
             var children = el.Elements().ToList();
             if (children.Count == 0 && el.Value.Trim().Length > 0)
-            {
-                var content = ContentProperty(obj.GetType());
-                if (content == null)
-                    throw new XamlParseException("Text not allowed in " + el.Name.LocalName, el);
-                var info = Property(obj.GetType(), content);
-                info.SetValue(obj, Converter.FromString(el.Value.Trim(), info.PropertyType, el));
-            }
+                throw new XamlParseException("Text not allowed in " + el.Name.LocalName, el);
             foreach (var child in children)
             {
                 var local = child.Name.LocalName;
                 int dot = local.IndexOf('.');
                 if (dot > 0)
                 {
-                    var owner = TypeOf(XName.Get(local.Substring(0, dot), child.Name.NamespaceName), child);
+                    var owner = ResolveType(XName.Get(local.Substring(0, dot), child.Name.NamespaceName), child);
                     var info = owner.IsInstanceOfType(obj) ? Property(obj.GetType(), local.Substring(dot + 1)) : null;
                     if (info == null)
                         throw new XamlParseException("Unknown property element " + local, child);
@@ -212,11 +180,7 @@ namespace Xamarin.Forms.Xaml
                 if (info != null && info.CanWrite && info.PropertyType.IsInstanceOfType(value))
                     info.SetValue(obj, value);
                 else if (current is ResourceDictionary)
-                {
-                    var key = child.Attribute(XName.Get("Key", X));
-                    var style = value as Style;
-                    ((ResourceDictionary)current).Add(key != null ? key.Value : style != null ? style.TargetType.FullName : null, value);
-                }
+                    ((ResourceDictionary)current).Add((string)child.Attribute(XName.Get("Key", X)), value);
                 else if (current is IList)
                     ((IList)current).Add(value);
                 else
@@ -231,13 +195,10 @@ namespace Xamarin.Forms.Xaml
                 case "Name":
                     if (obj is Element)
                         ((Element)obj).StyleId = attr.Value;
-                    if (scope != null)
-                        scope[attr.Value] = obj;
+                    scope[attr.Value] = obj;
                     break;
                 case "Class":
                 case "Key":
-                case "FieldModifier":
-                case "TypeArguments":
                     break;
                 default:
                     throw new XamlParseException("Unknown directive x:" + attr.Name.LocalName, attr);
@@ -252,13 +213,11 @@ namespace Xamarin.Forms.Xaml
             int dot = name.IndexOf('.');
             if (dot > 0)
             {
-                // attached property: Owner.SetX if there is one, otherwise kept as given
-                var owner = TypeOf(XName.Get(name.Substring(0, dot), attr.Name.NamespaceName == "" ? Forms : attr.Name.NamespaceName), attr);
+                // attached property: Owner.SetX if there is one, otherwise ignored (the layouts' own constraints and bounds)
+                var owner = ResolveType(XName.Get(name.Substring(0, dot), attr.Name.NamespaceName == "" ? Forms : attr.Name.NamespaceName), attr);
                 var setter = owner.GetMethod("Set" + name.Substring(dot + 1), BindingFlags.Public | BindingFlags.Static);
-                if (setter != null && !value.StartsWith("{"))
+                if (setter != null)
                     setter.Invoke(null, new[] { obj, Converter.FromString(value, setter.GetParameters()[1].ParameterType, attr) });
-                else
-                    Keep(obj, name, value, attr);
                 return;
             }
             var evt = type.GetEvent(name);
@@ -277,7 +236,7 @@ namespace Xamarin.Forms.Xaml
                 throw new XamlParseException("Unknown attribute " + name + " on " + type.Name, attr);
             if (obj is Setter && name == "Property")
             {
-                var target = parent is Style ? ((Style)parent).TargetType : typeof(VisualElement);
+                var target = ((Style)parent).TargetType;
                 var field = target.GetField(value + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
                 if (field == null)
                     throw new XamlParseException("No bindable property " + value + " on " + target.Name, attr);
@@ -285,45 +244,7 @@ namespace Xamarin.Forms.Xaml
                 return;
             }
             var propertyType = obj is Setter && name == "Value" && ((Setter)obj).Property != null ? ((Setter)obj).Property.ReturnType : info.PropertyType;
-            if (value.StartsWith("{}"))
-                value = value.Substring(2);
-            else if (value.StartsWith("{"))
-            {
-                SetMarkup(obj, info, value, attr);
-                return;
-            }
             info.SetValue(obj, Converter.FromString(value, propertyType, attr));
-        }
-
-        // Markup extensions: {Binding Path} binds, {StaticResource key} is looked up, the rest are kept as given
-        void SetMarkup(object obj, PropertyInfo info, string value, XAttribute attr)
-        {
-            var words = value.Trim('{', '}', ' ').Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
-            var word = words.Length > 1 ? words[1].Replace("Path=", "") : ".";
-            if (words[0] == "Binding" && obj is BindableObject)
-            {
-                var field = obj.GetType().GetField(info.Name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
-                if (field != null)
-                {
-                    ((BindableObject)obj).SetBinding((BindableProperty)field.GetValue(null), word);
-                    return;
-                }
-            }
-            object found;
-            if ((words[0] == "StaticResource" || words[0] == "DynamicResource") && Application.Current != null
-                && Application.Current.Resources.TryGetValue(word, out found) && info.PropertyType.IsInstanceOfType(found))
-                info.SetValue(obj, found);
-            else if (info.PropertyType == typeof(string) || info.PropertyType == typeof(object))
-                info.SetValue(obj, value);
-            else
-                Keep(obj, info.Name, value, attr);
-        }
-
-        static void Keep(object obj, string name, string value, XAttribute attr)
-        {
-            if (!(obj is BindableObject))
-                throw new XamlParseException("Cannot keep " + name + " on " + obj.GetType().Name, attr);
-            ((BindableObject)obj).KeptValues[name] = value;
         }
     }
 
@@ -363,41 +284,21 @@ namespace Xamarin.Forms.Xaml
                 return Enum.Parse(type, s, true);
             if (type == typeof(bool))
                 return bool.Parse(s);
-            if (type == typeof(double) || type == typeof(float) || type == typeof(int))
-            {
-                double number;
-                if (!double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
-                    number = Device.GetNamedSize((NamedSize)Enum.Parse(typeof(NamedSize), s), (Type)null);
-                return System.Convert.ChangeType(number, type, CultureInfo.InvariantCulture);
-            }
+            if (type == typeof(double) || type == typeof(int))
+                return System.Convert.ChangeType(Number(s), type, CultureInfo.InvariantCulture);
             if (type == typeof(Color))
                 return s.StartsWith("#") ? Color.FromHex(s) : Named(type, s, at);
-            if (type == typeof(LayoutOptions) || type == typeof(Keyboard) || type == typeof(Easing))
+            if (type == typeof(LayoutOptions))
                 return Named(type, s, at);
             if (type == typeof(Thickness))
             {
                 var n = s.Split(',').Select(Number).ToArray();
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
-            if (type == typeof(GridLength))
-            {
-                if (s == "Auto")
-                    return GridLength.Auto;
-                if (s.EndsWith("*"))
-                    return new GridLength(s.Length == 1 ? 1 : Number(s.TrimEnd('*')), GridUnitType.Star);
-                return new GridLength(Number(s));
-            }
-            if (type == typeof(DateTime))
-                return DateTime.Parse(s, CultureInfo.InvariantCulture);
-            if (type == typeof(Uri))
-                return new Uri(s, UriKind.RelativeOrAbsolute);
+            if (type == typeof(GridLength) && (s == "Auto" || s == "*"))
+                return s == "Auto" ? GridLength.Auto : GridLength.Star;
             if (type == typeof(Type))
-            {
-                var el = at is XAttribute ? ((XAttribute)at).Parent : at as XElement;
-                int colon = s.IndexOf(':');
-                var ns = colon < 0 ? el.GetDefaultNamespace() : el.GetNamespaceOfPrefix(s.Substring(0, colon));
-                return Loader.ResolveType(ns + s.Substring(colon + 1), at, Assembly.GetEntryAssembly() ?? typeof(Element).Assembly);
-            }
+                return Loader.ResolveType(XName.Get(s, Loader.Forms), at);
             var cast = type.GetMethod("op_Implicit", new[] { typeof(string) });
             if (cast != null)
                 return cast.Invoke(null, new object[] { s });
