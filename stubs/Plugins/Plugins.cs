@@ -147,9 +147,6 @@ namespace Plugin.Media.Abstractions
 
     public interface IMedia
     {
-        bool IsCameraAvailable { get; }
-        bool IsTakePhotoSupported { get; }
-        bool IsPickPhotoSupported { get; }
         Task<bool> Initialize();
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
         Task<MediaFile> PickPhotoAsync();
@@ -163,9 +160,6 @@ namespace Plugin.Media
     // Camera: DCIM/camera.png, gallery: Pictures/gallery.png under the device storage; no file = cancelled
     class DeviceMedia : IMedia
     {
-        public bool IsCameraAvailable { get { return true; } }
-        public bool IsTakePhotoSupported { get { return true; } }
-        public bool IsPickPhotoSupported { get { return true; } }
         public Task<bool> Initialize() { return Task.FromResult(true); }
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) { return Task.FromResult(Find("DCIM/camera.png")); }
         public Task<MediaFile> PickPhotoAsync() { return Task.FromResult(Find("Pictures/gallery.png")); }
@@ -187,7 +181,7 @@ namespace Plugin.Permissions.Abstractions
 {
     public enum Permission { Storage }
 
-    public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
+    public enum PermissionStatus { Granted, Unknown }
 }
 
 namespace Plugin.Permissions
@@ -219,7 +213,6 @@ namespace Plugin.Share.Abstractions
     {
         public string Title { get; set; }
         public string Text { get; set; }
-        public string Url { get; set; }
     }
 }
 
@@ -232,10 +225,7 @@ namespace Plugin.Share
     {
         public Task<bool> Share(ShareMessage message)
         {
-            var text = (message.Text ?? "").TrimEnd();
-            if (!string.IsNullOrEmpty(message.Url))
-                text = text + " " + message.Url;
-            Console.WriteLine("SHARE " + message.Title + ": " + text);
+            Console.WriteLine("SHARE " + message.Title + ": " + (message.Text ?? "").TrimEnd());
             return Task.FromResult(true);
         }
     }

@@ -34,7 +34,7 @@ namespace FFImageLoading.Forms
 
 namespace SignaturePad.Forms
 {
-    public enum SignatureImageFormat { Png, Jpeg }
+    public enum SignatureImageFormat { Png }
 
     public class SignaturePadView : View
     {
@@ -48,16 +48,15 @@ namespace SignaturePad.Forms
         public bool IsBlank { get { return Strokes.Count == 0; } }
         public void AddStroke(params PointF[] points) { Strokes.Add(points); }
 
-        // A PNG of the strokes (cropped to them when asked); null when blank
+        // A PNG of the strokes, cropped to them; null when blank
         public Task<Stream> GetImageStreamAsync(SignatureImageFormat format, Color strokeColor, Color fillColor, float scale = 1f, bool shouldCrop = true, bool keepAspectRatio = true)
         {
             if (IsBlank)
                 return Task.FromResult<Stream>(null);
             const int pad = 4;
             var all = Strokes.SelectMany(s => s).ToList();
-            float left = shouldCrop ? all.Min(p => p.X) - pad : 0, top = shouldCrop ? all.Min(p => p.Y) - pad : 0;
-            float right = shouldCrop ? all.Max(p => p.X) + pad : (float)(WidthRequest > 0 ? WidthRequest : 300);
-            float bottom = shouldCrop ? all.Max(p => p.Y) + pad : (float)(HeightRequest > 0 ? HeightRequest : 150);
+            float left = all.Min(p => p.X) - pad, top = all.Min(p => p.Y) - pad;
+            float right = all.Max(p => p.X) + pad, bottom = all.Max(p => p.Y) + pad;
             int w = Math.Max(1, (int)((right - left) * scale)), h = Math.Max(1, (int)((bottom - top) * scale));
             var rgb = new byte[w * h * 3];
             for (int i = 0; i < w * h; i++)

@@ -14,8 +14,6 @@ namespace IMPClient_V1._0.ViewModel
         public async Task<string> TakePhoto()
         {
             await CrossMedia.Current.Initialize();
-            if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
-                return "";
             MediaFile file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions());
             return ToBase64(file);
         }
@@ -23,8 +21,6 @@ namespace IMPClient_V1._0.ViewModel
         public async Task<string> Browse_Photo()
         {
             await CrossMedia.Current.Initialize();
-            if (!CrossMedia.Current.IsPickPhotoSupported)
-                return "";
             MediaFile file = await CrossMedia.Current.PickPhotoAsync();
             return ToBase64(file);
         }
