@@ -74,7 +74,7 @@ namespace Android.App
 namespace Android.Content
 {
     [Flags]
-    public enum ActivityFlags { GrantReadUriPermission = 1, NewTask = 268435456 }
+    public enum ActivityFlags { GrantReadUriPermission = 1 }
 
     public class Context
     {
@@ -112,13 +112,12 @@ namespace Android.Content
 
         public string Action { get; private set; }
         public string Type { get; private set; }
-        public ActivityFlags Flags { get; private set; }
         public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
 
         public Intent PutExtra(string name, string value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, Android.Net.Uri value) { Extras[name] = value; return this; }
         public Intent SetType(string type) { Type = type; return this; }
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) { return this; }
 
         public static Intent CreateChooser(Intent target, string title)
         {
@@ -135,7 +134,7 @@ namespace Android.Content.PM
     [Flags]
     public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
 
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Unspecified = -1, Portrait = 1 }
 
     public class PackageManager { }
 
@@ -224,7 +223,7 @@ namespace Android.Graphics
     // A blank picture stands for the screen
     public class Bitmap
     {
-        public enum CompressFormat { Jpeg, Png, Webp }
+        public enum CompressFormat { Jpeg }
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {

@@ -124,7 +124,7 @@ namespace Xamarin.Forms.Platform.Android
     // Prints the page on top and acts out the commands on it
     public static class Screen
     {
-        const string Help = "commands (<target>: x:Name, text, placeholder or kind): tap <target> | type <target> <text> | pick <target> <n> (1-based) | date <target> <yyyy-MM-dd> | toggle <target> | select [<list>] <n> | sign <target> | scan <text> | yes | no | back | show | quit";
+        const string Help = "commands (<target>: x:Name, text, placeholder or kind): tap <target> | type <target> <text> | pick <target> <n> (1-based) | date <target> <yyyy-MM-dd> | toggle <target> | select <n> | sign <target> | scan <text> | yes | no | back | show | quit";
         static readonly List<AlertArguments> alerts = new List<AlertArguments>();
         static readonly object token = new object();
         static string last;
@@ -310,7 +310,7 @@ namespace Xamarin.Forms.Platform.Android
                 ?? all.FirstOrDefault(e => same(TextOf(e)))
                 ?? all.FirstOrDefault(e => e is InputView && same(((InputView)e).Placeholder))
                 ?? all.FirstOrDefault(e => TextOf(e) != null && target.Length > 1 && TextOf(e).IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0)
-                ?? all.FirstOrDefault(e => e.GetType().Name.StartsWith(target, StringComparison.OrdinalIgnoreCase));
+                ?? all.FirstOrDefault(e => same(e.GetType().Name));
         }
 
         // "<target> <argument>": a quoted target, or the shortest leading words that name an element (of the kind, if there is one)
@@ -359,7 +359,6 @@ namespace Xamarin.Forms.Platform.Android
             switch (verb)
             {
                 case "show": Render(true); return;
-                case "help": Console.WriteLine(Help); return;
                 case "quit": UiLoop.Quit(); return;
                 case "yes": Answer(true); return;
                 case "no": Answer(false); return;
@@ -459,14 +458,12 @@ namespace Xamarin.Forms.Platform.Android
             Console.WriteLine("?? " + target + " is not tappable");
         }
 
-        // select <n> on the first visible list, or select <list> <n>
+        // select <n> on the first visible list
         static void Select(string rest)
         {
-            var words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            var lists = Visible().OfType<ListView>().ToList();
-            ListView list = words.Length > 1 ? Find(string.Join(" ", words.Take(words.Length - 1))) as ListView : lists.FirstOrDefault();
+            var list = Visible().OfType<ListView>().FirstOrDefault();
             int n;
-            if (list == null || words.Length == 0 || !int.TryParse(words.Last(), out n))
+            if (list == null || !int.TryParse(rest, out n))
             {
                 Console.WriteLine("?? no list for select " + rest);
                 return;
