@@ -241,8 +241,8 @@ namespace Xamarin.Forms.Platform.Android
             else if (e is Picker)
             {
                 var picker = (Picker)e;
-                var items = (picker.ItemsSource ?? (System.Collections.IList)picker.Items).Cast<object>().Select((item, i) => (i + 1) + ":" + item);
-                text = (picker.SelectedItem + (string.IsNullOrEmpty(picker.Title) ? "" : " [" + picker.Title + "]") + " {" + string.Join(", ", items) + "}").Trim();
+                var items = picker.Items.Select((item, i) => (i + 1) + ":" + item);
+                text = ((picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "") + " {" + string.Join(", ", items) + "}").Trim();
             }
             else if (e is DatePicker)
                 text = ((DatePicker)e).Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -294,7 +294,6 @@ namespace Xamarin.Forms.Platform.Android
             if (e is Button) return ((Button)e).Text;
             if (e is MenuItem) return ((MenuItem)e).Text;
             if (e is InputView) return ((InputView)e).Text;
-            if (e is Picker) return ((Picker)e).Title;
             if (e is Image) return Convert.ToString(((Image)e).Source);
             return null;
         }

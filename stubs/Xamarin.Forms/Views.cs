@@ -227,19 +227,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create("SelectedIndex", typeof(int), typeof(Picker), -1);
 
-        public string Title { get; set; }
         public IList<string> Items { get; } = new List<string>();
-        public IList ItemsSource { get; set; }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
-
-        public object SelectedItem
-        {
-            get
-            {
-                var all = ItemsSource ?? (IList)Items;
-                return SelectedIndex >= 0 && SelectedIndex < all.Count ? all[SelectedIndex] : null;
-            }
-        }
     }
 
     public class DateChangedEventArgs : EventArgs
