@@ -36,8 +36,9 @@ namespace ImpServer
 
         public static WebApplication Start(string url, string dataFile)
         {
-            Data = JsonSerializer.Deserialize<ImpData>(File.ReadAllText(dataFile), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
-            Images = Regex.Matches(File.ReadAllText(dataFile), "Images/[^\"#;]+?\\.png").Select(m => m.Value.ToLowerInvariant()).ToHashSet();
+            string json = File.ReadAllText(dataFile);
+            Data = JsonSerializer.Deserialize<ImpData>(json, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+            Images = Regex.Matches(json, "Images/[^\"#;]+?\\.png").Select(m => m.Value.ToLowerInvariant()).ToHashSet();
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls(url);

@@ -104,7 +104,7 @@ namespace IMPClient.Tests
             var change = Assert.IsType<SecondInputParameters>(Top);
             var entries = Ui.Get(() => All(change).OfType<Entry>().ToList());
             Ui.Do(() => { entries[0].Text = "0000"; entries[1].Text = "4321"; });
-            Tap(Find<Label>("okLabel"));
+            Ok();
             Ui.Answer(true);                                                             // confirm
             Assert.Contains(onHomePage ? "تم تغيير كلمة المرور" : "Your password has been changed", Ui.Answer(true).Message);   // in the form's language
             Assert.IsType<HomePageWithSignIn>(Top);
@@ -157,7 +157,7 @@ namespace IMPClient.Tests
             Choose("System language");
             Assert.IsType<SecondInputParameters>(Top);
             Press("Arabic");
-            Tap(Find<Label>("okLabel"));
+            Ok();
             Ui.Answer(true);                                                             // confirm
             Assert.Contains("لغة النظام الآن العربية", Ui.Answer(true).Message);
             Assert.Equal("2", User("ahmad").LangID);

@@ -164,11 +164,7 @@ namespace IMPClient.Tests
             foreach (var key in new[] { "EnableForgatePassword", "EnableSaveUserName", "EnableRegisterNewUser" })
                 Assert.Equal(flag, new ConfigClass().GetKey(key));
 
-            Ui.Do(() =>
-            {
-                var list = All(Top).OfType<ListView>().First();
-                list.SelectedItem = list.ItemsSource.Cast<Model.menuItem>().Single(m => m.LabelNameEN == "Sign in");
-            });
+            Choose("تسجيل الدخول");
             Assert.IsType<LoginPage>(Top);
             foreach (var stack in new[] { "SaveNameStack", "ForgatePasswordStack", "NewUserStack" })
                 Assert.Equal(flag == "1", Find<StackLayout>(stack).IsVisible);
