@@ -410,6 +410,8 @@ namespace IMPClient_V1._0.Views.Services
             }
             catch (Exception z)
             {
+                load.IsRunning = false;
+                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, z.Message, new txtClass(AccountInfo[4]).okBtn);
             }
         }
 
@@ -528,7 +530,7 @@ namespace IMPClient_V1._0.Views.Services
                 {
                     if (ExtraUrl[1].Equals("1"))
                     {
-                        json = json + "\"QRData\":\"" + App.QrData + "\",";
+                        json = json + "\"QRData\":\"" + SecondInputParameters.JsonEscape(App.QrData) + "\",";
                     }
                 }
 
@@ -542,7 +544,7 @@ namespace IMPClient_V1._0.Views.Services
                     if (serviceParameter.ParametertypeID.Equals("1")) // box
                     {
                         string input = entry[t].Text;
-                        json = json + "\"" + serviceParameter.ParameterKeyName + "\":\"" + input + "\",";
+                        json = json + "\"" + serviceParameter.ParameterKeyName + "\":\"" + SecondInputParameters.JsonEscape(input) + "\",";
                         param1 = param1 + serviceParameter.ParameterKeyName + "=" + input + "&";
                         customerInputString = customerInputString + serviceParameter.ParameterKeyName + "=" + input + "&";
 
@@ -557,13 +559,13 @@ namespace IMPClient_V1._0.Views.Services
                     else if (serviceParameter.ParametertypeID.Equals("11"))
                     {
                         string number = entry[t].Text;
-                        json = json + "\"" + serviceParameter.ParameterKeyName + "\":\"" + number + "\",";
+                        json = json + "\"" + serviceParameter.ParameterKeyName + "\":\"" + SecondInputParameters.JsonEscape(number) + "\",";
                         param1 = param1 + serviceParameter.ParameterKeyName + "=" + number + "&";
                     }
                     else if (serviceParameter.ParametertypeID.Equals("12"))
                     {
                         string number = entry[t].Text;
-                        json = json + "\"" + serviceParameter.ParameterKeyName + "\":\"" + number + "\",";
+                        json = json + "\"" + serviceParameter.ParameterKeyName + "\":\"" + SecondInputParameters.JsonEscape(number) + "\",";
                         param1 = param1 + serviceParameter.ParameterKeyName + "=" + number + "&";
                     }
                     else if (serviceParameter.ParametertypeID.Equals("5"))
@@ -580,6 +582,11 @@ namespace IMPClient_V1._0.Views.Services
                     }
                     else if (serviceParameter.ParametertypeID.Equals("6"))
                     {
+                        if (picker[t].SelectedIndex == -1)
+                        {
+                            await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, new txtClass(AccountInfo[4]).NoSelectedItem, new txtClass(AccountInfo[4]).okBtn);
+                            return;
+                        }
                         string input = serviceParameter.ParameterValues[picker[t].SelectedIndex].value;
                         json = json + "\"" + serviceParameter.ParameterKeyName + "\":\"" + input + "\",";
                         param1 = param1 + serviceParameter.ParameterKeyName + "=" + input + "&";

@@ -29,7 +29,7 @@ namespace Android.App
         public Android.Content.PM.ApplicationInfo ApplicationInfo { get; } = new Android.Content.PM.ApplicationInfo();
         public Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
 
-        public void RunOnUiThread(Action action) { Xamarin.Forms.Platform.Android.UiLoop.Post(action); }
+        public void RunOnUiThread(Action action) { Xamarin.Forms.Device.BeginInvokeOnMainThread(action); }
 
         public Android.Content.PM.ScreenOrientation RequestedOrientation
         {
@@ -40,7 +40,8 @@ namespace Android.App
 
     public static class Application
     {
-        public static Android.Content.Context Context { get { return ActivityLauncher.Current ?? new Android.Content.Context(); } }
+        // the application's own context, not an activity
+        public static Android.Content.Context Context { get; } = new Android.Content.Context();
     }
 
     // Creates activities as Android does and runs the main one
@@ -74,7 +75,7 @@ namespace Android.App
 namespace Android.Content
 {
     [Flags]
-    public enum ActivityFlags { GrantReadUriPermission = 1 }
+    public enum ActivityFlags { GrantReadUriPermission = 1, NewTask = 0x10000000 }
 
     public class Context
     {
@@ -87,6 +88,8 @@ namespace Android.Content
         // Outward intents are printed: settings screens, the share chooser
         public void StartActivity(Intent intent)
         {
+            if (!(this is Android.App.Activity) && (intent.Flags & ActivityFlags.NewTask) == 0)
+                throw new InvalidOperationException("Calling startActivity() from outside of an Activity context requires the FLAG_ACTIVITY_NEW_TASK flag.");
             var target = intent.Extras.ContainsKey(Intent.ExtraIntent) ? (Intent)intent.Extras[Intent.ExtraIntent] : intent;
             if (intent.Action.StartsWith("android.settings."))
                 Console.WriteLine("SETTINGS " + intent.Action);
@@ -117,7 +120,8 @@ namespace Android.Content
         public Intent PutExtra(string name, string value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, Android.Net.Uri value) { Extras[name] = value; return this; }
         public Intent SetType(string type) { Type = type; return this; }
-        public Intent AddFlags(ActivityFlags flags) { return this; }
+        public ActivityFlags Flags { get; private set; }
+        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
 
         public static Intent CreateChooser(Intent target, string title)
         {

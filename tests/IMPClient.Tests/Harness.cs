@@ -134,7 +134,7 @@ namespace IMPClient.Tests
             StartServer();
             Console.SetOut(TextWriter.Synchronized(output));
             DependencyService.Register<IGPS, GetLocation.Droid.CheckEnableGPS>();
-            typeof(Forms).GetProperty("Context").SetValue(null, new Android.Content.Context());   // as MainActivity's Forms.Init gives it
+            typeof(Forms).GetProperty("Context").SetValue(null, new Android.App.Activity());   // as MainActivity's Forms.Init gives it
             App.SystemLang = "1"; App.HeaderIcon = "-1"; App.LoginImage = "-1"; App.SesstionNow = -1;
             App.AdditionalString = ""; App.AdditionalBoferLogin = ""; App.RunTransactionLocation = false;
             App.IsPasswordExpared = false; App.QrData = ""; App.Base64 = "";

@@ -1,7 +1,6 @@
 // The home page, the logins (home form and LoginPage), welcome, main and side menus, language, session and logout.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using IMPClient.Config;
 using IMPClient.ViewModel;
@@ -51,16 +50,20 @@ namespace IMPClient.Tests
         [Fact]
         public void SigningInOnTheHomePageShowsTheWelcomePage()
         {
+            User("ahmad").Password = "12&3 4";                                          // sent as typed from this form
             Start();
-            Type("username", "ahmad"); Type("butPassword", "1234"); Click("LoginButton");
+            Type("username", "ahmad"); Type("butPassword", "12&3 4"); Click("LoginButton");
             Assert.IsType<WelcomePage>(Top);
             Assert.Contains("Welcome.. Ahmad Saleh", Shown());
             Assert.NotEqual("2024-05-01 09:30", User("ahmad").LastVisit);                // the server took the login
+            Press("OK");
+            Assert.Contains("Bills", Shown());                                           // the menus are asked with the same password
         }
 
         [Fact]
         public void LoggingInWithTheEncryptedPasswordLeadsThroughWelcomeToTheMainAndSideMenus()
         {
+            User("ahmad").LocAtTransaction = "1";                                       // connect answers 0#0#1#0#0: the default server
             Start();
             LogIn("ahmad", "1234");
             Assert.IsType<WelcomePage>(Top);
@@ -125,6 +128,13 @@ namespace IMPClient.Tests
             LogIn("sara", "5678");
             var page = Assert.IsType<DefautlServicePage>(Top);
             Assert.Contains("Your default service page", Ui.Get(() => All(page).OfType<WebView>().Single().PageText));
+            Assert.Contains(Ui.Requests, r => r.Contains("Default.aspx?ServiceID=0108&Username=sara&Password=" + ImpServer.Program.Encrypt("5678", "Imp@sara2017") + "&CustomerID=1002&"));
+            App.SesstionNow = new SessionClass().getTime() - 30;                         // idle: the main menu asks first and waits
+            Ok();
+            Assert.NotNull(Ui.OpenAlert);
+            Assert.IsType<DefautlServicePage>(Top);
+            Ui.Answer(true);
+            Assert.IsType<HomePageWithSignIn>(Top);
             if (!gps) { Assert.Empty(Server.Locations); return; }
             var at = Assert.Single(Server.Locations);
             Assert.Equal(("sara", "login"), (at.UserName, at.LocationFrom));
@@ -184,7 +194,7 @@ namespace IMPClient.Tests
         public void AnOldSessionTimesOutAtTheNextStepAndLogsOut()
         {
             SignIn("ahmad", "1234");
-            App.SesstionNow = (DateTime.Now.Minute + 30) % 60;                           // 30 minutes ago
+            App.SesstionNow = new SessionClass().getTime() - 30;                         // 30 minutes ago
             Choose("Bills");
             var alert = Ui.Answer(true);
             Assert.Equal("Session Timeout", alert.Title);
@@ -206,16 +216,14 @@ namespace IMPClient.Tests
         // ---- the rules they rest on ----
 
         [Theory]
-        [InlineData(58, 3, false)]   // 5 minutes across the hour: still open
-        [InlineData(50, 3, true)]    // 13 minutes across the hour: timed out
-        public void TheSessionCountsMinutesAcrossTheHour(int started, int now, bool timedOut)
+        [InlineData(5, false)]    // still open
+        [InlineData(65, true)]    // over an hour: timed out, not 5 minutes
+        public void TheSessionCountsTheMinutesSinceTheLastStep(int minutesAgo, bool timedOut)
         {
-            ClockAtMinute(now, () =>
-            {
-                App.SesstionNow = started;
-                Assert.Equal(timedOut, new SessionClass().SesstionCheck());
-                Assert.Equal(timedOut ? started : now, App.SesstionNow);                 // an open session is renewed
-            });
+            App.SesstionNow = new SessionClass().getTime() - minutesAgo;
+            int started = App.SesstionNow;
+            Assert.Equal(timedOut, new SessionClass().SesstionCheck());
+            Assert.Equal(timedOut, App.SesstionNow == started);                          // an open session is renewed
         }
 
         [Fact]
@@ -238,25 +246,5 @@ namespace IMPClient.Tests
         static ImpServer.User User(string name) { return Server.Users.Single(u => u.Username == name); }
 
         static double Number(string text) { return double.Parse(text.Replace("٫", "."), System.Globalization.CultureInfo.InvariantCulture); }
-
-        // Runs with the phone's clock at the given minute (a time zone of whole minutes from UTC)
-        void ClockAtMinute(int minute, Action run)
-        {
-            int offset = (minute - DateTime.UtcNow.Minute + 60) % 60 * 60;
-            var zone = new MemoryStream();
-            void Int(int i) { zone.Write(new[] { (byte)(i >> 24), (byte)(i >> 16), (byte)(i >> 8), (byte)i }); }
-            zone.Write("TZif"u8); zone.Write(new byte[16]);
-            foreach (var count in new[] { 0, 0, 0, 0, 1, 4 }) Int(count);
-            Int(offset); zone.Write(new byte[] { 0, 0 }); zone.Write("TST\0"u8);
-            string file = Path.Combine(DeviceDir, "zone");
-            File.WriteAllBytes(file, zone.ToArray());
-            string was = Environment.GetEnvironmentVariable("TZ");
-            try
-            {
-                Environment.SetEnvironmentVariable("TZ", file); TimeZoneInfo.ClearCachedData();
-                run();
-            }
-            finally { Environment.SetEnvironmentVariable("TZ", was); TimeZoneInfo.ClearCachedData(); }
-        }
     }
 }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using IMPClient.Views.Authentication;
 using IMPClient_V1._0;
 using IMPClient_V1._0.Views.ExtraMenu;
@@ -36,14 +37,21 @@ namespace IMPClient.Tests
             SignIn("ahmad", "1234");
             Choose("Bills"); Choose("Electricity bill");
             Assert.IsType<FirstServiceParamaterPagae>(Top);
-            Fill("Bill number", "2001");
+            Fill("Bill number", "20\"01");
+            Ok();
+            Assert.Equal("please select one of this choices", Ui.Answer(true).Message);  // nothing chosen in the list: told, nothing sent
             var picker = On<Picker>(x => true); Ui.Do(() => picker.SelectedIndex = 1);
+            Ok();
+            Choose("Current 10011 (1250.000 JOD)");
+            Assert.Equal("No bill found for this reference", Ui.Answer(true).Message);   // the quote reaches the server as typed
+            Tap(Find<Image>("backbtn"));
+            Fill("Bill number", "2001");
             Ok();
             Choose("Current 10011 (1250.000 JOD)");
             Assert.IsType<InquiryPage>(Top);
             Assert.Contains("Service: Electricity bill", Shown());                          // the lines without the answer's code
             Assert.Contains("Amount: 35.250 JOD", Shown());
-            var inquiry = Ui.Requests.Single(r => r.Contains("Inquiry.aspx/Inquiry"));       // the entered parameters, as JSON
+            var inquiry = Ui.Requests.Last(r => r.Contains("Inquiry.aspx/Inquiry"));         // the entered parameters, as JSON
             Assert.Equal("2001", System.Text.Json.JsonDocument.Parse(inquiry.Substring(inquiry.IndexOf(' ') + 1)).RootElement
                 .GetProperty("Parameters")[0].GetProperty("ServiceParameters")[0].GetProperty("Ref").GetString());
             Ok();
@@ -64,15 +72,33 @@ namespace IMPClient.Tests
             Tap(Find<StackLayout>("ShareButton"));
             var shot = Directory.GetFiles(Path.Combine(DeviceDir, "IMPClient"), "IMPClient*.jpg").Single();
             Assert.True(new FileInfo(shot).Length > 0);
+            Assert.True(SpinWait.SpinUntil(() => Output.Contains("SHARE-IMAGE " + shot), 5000), "not shared: " + string.Join("; ", Ui.Errors));
             Assert.DoesNotContain("SHARE iDCP", Output);
+        }
+
+        [Fact]
+        public void AServiceThatPaysRightAfterItsParametersAndAccountPaysTheEnteredBill()
+        {
+            Server.Services.Single(s => s.Key == "0102").Screen = "01010001000";     // parameters, account, then payment
+            SignIn("ahmad", "1234");
+            Choose("Bills"); Choose("Electricity bill");
+            Fill("Bill number", "2001");
+            var picker = On<Picker>(x => true); Ui.Do(() => picker.SelectedIndex = 1);
+            Ok();
+            Choose("Current 10011 (1250.000 JOD)");
+            Assert.IsType<ReceiptPage>(Top);
+            Assert.Contains("Bill No: 2001", Shown());
+            Assert.True(Server.Bills.Single(b => b.Ref == "2001").Paid);
         }
 
         [Fact]
         public void ATransferTakesEveryParameterTypeAndTheSignatureAndPaysAfterConfirmation()
         {
+            Server.Services.Single(s => s.Key == "0105").P2.Add(new ImpServer.Param { Type = "6", AR = "السرعة", EN = "Speed", Name = "Speed", HAR = "السرعة", HEN = "Speed", Values = "1*عادي*Normal|2*عاجل*Urgent" });
             SignIn("ahmad", "1234");
             Choose("Accounts"); Choose("Transfer"); Choose("Current 10011 (1250.000 JOD)");
             Assert.IsType<SecondInputParameters>(Top);
+            var speed = On<Picker>(x => true); Ui.Do(() => speed.SelectedIndex = 1);      // a later list chosen does not cancel the missing Purpose
             Fill("To account", "10012"); Fill("Amount", "100");
             var date = On<DatePicker>(x => true); Ui.Do(() => date.Date = new DateTime(2024, 6, 1));
             var pad = On<SignaturePad.Forms.SignaturePadView>(x => true);
@@ -118,10 +144,12 @@ namespace IMPClient.Tests
         [Fact]
         public void TheMetersOfAServiceAreListedAndMeter011OpensItsSubMenu()
         {
+            var farm = Enumerable.Range(1, 10).Select(m => "Farm meter " + m).ToList();                // more than ten tiles
+            Server.Meters.AddRange(farm.Select(m => new ImpServer.Meter { No = "F" + m, Service = "0103", Customer = "1001", EN = m, AR = m, Icon = "meter.png" }));
             SignIn("ahmad", "1234");
             Choose("Bills"); Choose("Meter top-up"); Choose("Current 10011 (1250.000 JOD)");
             Assert.IsType<ServicesAccountsPage>(Top);
-            Assert.Equal(new[] { "Home meter", "Shop meters" }, Shown().Where(s => s.Contains("meter")));
+            Assert.Equal(new[] { "Home meter", "Shop meters" }.Concat(farm), Shown().Where(s => s.Contains("meter")));
             Choose("Shop meters");
             Assert.IsType<SubMenuPage>(Top);
             Choose("Meter readings");
@@ -129,17 +157,19 @@ namespace IMPClient.Tests
         }
 
         [Theory]
-        [InlineData("Accounts", null, "Branches", "Amman main, Irbid.")]                // screen key [8]
-        [InlineData("Orders", "Cards", "Card request", "<option>Credit</option>")]      // [9], through the order sub-menu
-        [InlineData("Orders", "Cheques", "Cheque book", "<option>50</option>")]         // [10]
-        public void AWebServiceOpensItsPageWithTheCustomer(string menu, string order, string service, string text)
+        [InlineData("Accounts", null, "Branches", "0108", "Amman main, Irbid.")]                // screen key [8]
+        [InlineData("Orders", "Cards", "Card request", "0211", "<option>Credit</option>")]      // [9], through the order sub-menu
+        [InlineData("Orders", "Cheques", "Cheque book", "0221", "<option>50</option>")]         // [10]
+        [InlineData(null, null, "Branches", "0108", "Amman main, Irbid.")]                      // from the side menu
+        public void AWebServiceOpensItsPageWithTheCustomer(string menu, string order, string service, string id, string text)
         {
             SignIn("ahmad", "1234");
-            Choose(menu);
+            if (menu != null) Choose(menu); else Tap(Find<Image>("OnpenMaster"));
             if (order != null) { Assert.IsType<ServicesAccountsPage>(Top); Choose(order); }
             Choose(service);
             Assert.IsType<WebViewPage>(Top);
             Assert.Contains(text, Ui.Get(() => All(Top).OfType<WebView>().Single().PageText));
+            Assert.Contains(Ui.Requests, r => r.Contains("?ServiceID=" + id + "&Username=ahmad&"));   // the page of the service chosen
         }
 
         [Fact]
@@ -147,7 +177,12 @@ namespace IMPClient.Tests
         {
             SignIn("ahmad", "1234");
             int txns = Server.Transactions.Count;
-            Choose("Accounts"); Choose("Accounts summary");
+            Choose("Accounts");
+            StopServer();
+            Choose("Accounts summary");
+            Assert.Equal("انتهاء مهلة الاتصال بالشبكة", Ui.Answer(true).Message);            // the failure is told
+            StartServer();
+            Choose("Accounts summary");
             Assert.IsType<ReceiptPage>(Top);
             Assert.Equal(new[] { "Current 10011: 1250.000 JOD", "Savings 10012: 40.000 JOD" }, Shown().Where(t => t.Contains("JOD")));
             Assert.Equal(2, Icons().Count(i => i == "account.png"));
@@ -172,8 +207,11 @@ namespace IMPClient.Tests
         {
             PayTheWaterBill();
             Tap(Find<Label>("MainMenuLabel"));
-            Choose("Accounts"); Choose("Statement"); Choose("Current 10011 (1237.500 JOD)");
+            Choose("Accounts"); Choose("Statement");
+            long allocated = GC.GetTotalAllocatedBytes(true);
+            Choose("Current 10011 (1237.500 JOD)");
             Assert.IsType<ReceiptPage>(Top);
+            Assert.True(GC.GetTotalAllocatedBytes(true) - allocated < 100_000_000, "the table took too much memory");
             var shown = Shown();
             Assert.Contains("Water bill W1001", shown);
             Assert.Contains("-12.500", shown);
@@ -232,7 +270,8 @@ namespace IMPClient.Tests
             Choose("Bills"); Choose("Scan a bill"); Choose("Current 10011 (1250.000 JOD)");
             Choose("Press here");
             var scan = Assert.IsType<CustomScanPage>(Top);
-            Ui.Do(() => ((ZXing.Net.Mobile.Forms.ZXingScannerView)scan.Content).SendScanResult("QR7001"));
+            var camera = (ZXing.Net.Mobile.Forms.ZXingScannerView)scan.Content;
+            Ui.Do(() => { camera.SendScanResult("QR7001"); camera.SendScanResult("QR7001"); });   // the code stays in view for two frames
             Assert.Equal("QR7001", App.QrData);
             Assert.IsType<SecondInputParameters>(Top);
             Ok(); Ui.Answer(true);
@@ -246,7 +285,7 @@ namespace IMPClient.Tests
         {
             SignIn("sara", "5678");
             Assert.Single(Server.Locations);                                             // the one sent at login
-            Choose("الفواتير"); Choose("شحن العداد"); Choose("جاري 10021 (900.000 JOD)"); Choose("Home meter");
+            Choose("الفواتير"); Choose("شحن العداد"); Choose("جاري 10021 (900.000 JOD)"); Choose("عداد المنزل");
             Fill("المبلغ", "25"); Ok(); Ui.Answer(true);
             Assert.IsType<ReceiptPage>(Top);
             Assert.Equal(875m, Server.Accounts.Single(a => a.Id == "10021").Balance);

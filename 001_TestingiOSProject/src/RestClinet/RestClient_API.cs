@@ -88,7 +88,7 @@ namespace IMPClient.RestClinet
                 {
 
 
-                    var response = await client.GetStringAsync(Url + "login.aspx ? username =" + username + " & password = " + password + "& VersionNo =" + versionNo + " & DeviceIMEI = " + deviceIMEI + " & DeviceCELLID = " + deviceCELLID);
+                    var response = await client.GetStringAsync(Url + "login.aspx?username=" + Uri.EscapeDataString(username) + "&password=" + Uri.EscapeDataString(password) + "&VersionNo=" + versionNo + "&DeviceIMEI=" + deviceIMEI + "&DeviceCELLID=" + deviceCELLID);
 
 
 
@@ -112,7 +112,7 @@ namespace IMPClient.RestClinet
 
                 try
                 {
-                    string responsex = await client.GetStringAsync(Url + "login.aspx?LangID=" + lang + "&username=" + username + "&password=" + password + "&VersionNo=" + versionNo);
+                    string responsex = await client.GetStringAsync(Url + "login.aspx?LangID=" + lang + "&username=" + Uri.EscapeDataString(username) + "&password=" + Uri.EscapeDataString(password) + "&VersionNo=" + versionNo);
 
                     return responsex;
                 }
@@ -134,7 +134,7 @@ namespace IMPClient.RestClinet
             {
                 try
                 {
-                    string responsex = await client.GetStringAsync(Url + "connectSP.aspx?username=" + username);
+                    string responsex = await client.GetStringAsync(Url + "connectSP.aspx?username=" + Uri.EscapeDataString(username));
 
                     return responsex;
                 }
@@ -156,7 +156,7 @@ namespace IMPClient.RestClinet
                 try
                 {
                     string u = string.IsNullOrEmpty(username) ? Url + "GetAdditionalData.aspx" :
-                        Url + "GetAdditionalData.aspx?Username=" + username + "&Password=" + password + "&LangID=" + lang;
+                        Url + "GetAdditionalData.aspx?Username=" + Uri.EscapeDataString(username) + "&Password=" + Uri.EscapeDataString(password) + "&LangID=" + lang;
                     string responsex = await client.GetStringAsync(u);
 
                     return responsex;
@@ -179,7 +179,7 @@ namespace IMPClient.RestClinet
                 try
                 {
                     var CancelationToken = new System.Threading.CancellationTokenSource(15000).Token;
-                    var response = await client.GetStringAsync(Url + "GetMenuData.aspx?" + "MenuTypeID=" + menutypeid + "&MenuID=" + MenuID + "&Username=" + username + "&Password=" + password);
+                    var response = await client.GetStringAsync(Url + "GetMenuData.aspx?" + "MenuTypeID=" + menutypeid + "&MenuID=" + MenuID + "&Username=" + Uri.EscapeDataString(username) + "&Password=" + Uri.EscapeDataString(password), CancelationToken);
                     return response;
                 }
                 catch (Exception ex)
@@ -200,7 +200,7 @@ namespace IMPClient.RestClinet
             {
                 try
                 {
-                    var response = await client.GetStringAsync(Url + "GetServiceDataCached.aspx?MenuID=" + menuId + "&Username=" + username + "&Password=" + password);
+                    var response = await client.GetStringAsync(Url + "GetServiceDataCached.aspx?MenuID=" + menuId + "&Username=" + Uri.EscapeDataString(username) + "&Password=" + Uri.EscapeDataString(password));
                     return response;
                 }
                 catch (Exception ex)
@@ -278,7 +278,7 @@ namespace IMPClient.RestClinet
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 List<Model.Menus> menuData = new List<Model.Menus>();
 
                 HttpContent contentPost = new StringContent("");
@@ -327,8 +327,8 @@ namespace IMPClient.RestClinet
             {
                 try
                 {
-                    var response = await client.GetStringAsync(Url + "ChangeCustomerPassword.aspx?UserName=" + username +
-                        "&CustomerOldPassword=" + CustomerOldPassword + "&CustomerNewPassword=" + CustomerNewPassword);
+                    var response = await client.GetStringAsync(Url + "ChangeCustomerPassword.aspx?UserName=" + Uri.EscapeDataString(username) +
+                        "&CustomerOldPassword=" + Uri.EscapeDataString(CustomerOldPassword) + "&CustomerNewPassword=" + Uri.EscapeDataString(CustomerNewPassword));
                     return response;
                 }
                 catch (Exception ex)
@@ -366,7 +366,7 @@ namespace IMPClient.RestClinet
 
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 HttpContent contentPost = new StringContent(obj);
                 contentPost.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 string u = Url + URL;

@@ -329,8 +329,10 @@ namespace IMPClient_V1._0.Views.Services
 
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                load.IsRunning = false;
+                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, ex.Message, new txtClass(AccountInfo[4]).okBtn);
                 return;
             }
         }
@@ -389,6 +391,11 @@ namespace IMPClient_V1._0.Views.Services
         {
             try
             {
+                if (MenuTypeId == 1)
+                {
+                    listView.ItemTemplate = new DataTemplate(LangID == 1 ? typeof(HomeCustomCell) : typeof(HomeCustomCellAr));
+                    return;
+                }
                 int subMenuIndex = 0;
                 foreach (var item in MainMenuItem)
                 {
@@ -480,20 +487,27 @@ namespace IMPClient_V1._0.Views.Services
         }
         private async void Notification_Clicked(object sender, EventArgs e)
         {
-            RestClient_API client = new RestClient_API();
-            client.setUrl(AccountInfo[2]);
-            AccountInfo[5] = ServiceId;
-            string response = await client.PostAsync(new CustomJsonClass().GetJsonReguset(AccountInfo, "{}"), "Payment.aspx/Payment");
-            response = response.Replace("{\"d\":\"", "");
-            response = response.Replace("\"}", "");
-            string Choose = response;
-            string Approved = Choose.Substring(0, 2);
-            string PaymentUri = Choose.Substring(3, Choose.Length - 3);
-
-            if (Approved.Equals("00"))
+            try
             {
-                ReceiptPage ReceiptPages = new ReceiptPage(PaymentUri, 1, AccountInfo);
-                await Navigation.PushModalAsync(ReceiptPages);
+                RestClient_API client = new RestClient_API();
+                client.setUrl(AccountInfo[2]);
+                AccountInfo[5] = ServiceId;
+                string response = await client.PostAsync(new CustomJsonClass().GetJsonReguset(AccountInfo, "{}"), "Payment.aspx/Payment");
+                response = response.Replace("{\"d\":\"", "");
+                response = response.Replace("\"}", "");
+                string Choose = response;
+                string Approved = Choose.Substring(0, 2);
+                string PaymentUri = Choose.Substring(3, Choose.Length - 3);
+
+                if (Approved.Equals("00"))
+                {
+                    ReceiptPage ReceiptPages = new ReceiptPage(PaymentUri, 1, AccountInfo);
+                    await Navigation.PushModalAsync(ReceiptPages);
+                }
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, ex.Message, new txtClass(AccountInfo[4]).okBtn);
             }
 
         }

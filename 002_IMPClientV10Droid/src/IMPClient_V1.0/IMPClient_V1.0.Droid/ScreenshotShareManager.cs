@@ -47,7 +47,7 @@ namespace IMPClient_V1._0.Droid
                 Directory.CreateDirectory(filepath);
             }
 
-            string absPath = filepath + "/" + appName + DateTime.Now.ToString("yyyyMMddhhmmss") + ".jpg";
+            string absPath = filepath + "/" + appName + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
             File.WriteAllBytes(absPath, bitmapData);
 
             new Thread(() =>
@@ -65,7 +65,7 @@ namespace IMPClient_V1._0.Droid
                     intent.AddFlags(ActivityFlags.GrantReadUriPermission);
                     intent.PutExtra(Intent.ExtraStream, Url.Parse("file://" + absPath));
 
-                    context.StartActivity(Intent.CreateChooser(intent, "Sharing"));
+                    context.StartActivity(Intent.CreateChooser(intent, "Sharing").AddFlags(ActivityFlags.NewTask));
                 });
             }).Start();
 

@@ -70,7 +70,7 @@ namespace IMPClient_V1._0.Views
                 LoginButton.Text = "تسجيل الدخول";
             }
 
-            LangLabel.Text = "English";
+            LangLabel.Text = LangID == 1 ? "عربي" : "English";
 
             // Color And Font Controller
             Header.BackgroundColor = Color.FromHex(new ConfigClass().GetKey("color"));
@@ -82,7 +82,7 @@ namespace IMPClient_V1._0.Views
             labelHeader.Style = (Style)Application.Current.Resources["labelStyle"];
             LangLabel.Style = (Style)Application.Current.Resources["labelStyle"];
             MenuTypeId = Convert.ToInt32(new ConfigClass().GetKey("homeMenuType"));
-            labelHeader.Text = "الرئسية";
+            labelHeader.Text = LangID == 1 ? "Main Menu" : "الرئسية";
             this.CreateMenu();
         }
         #endregion
@@ -164,7 +164,7 @@ namespace IMPClient_V1._0.Views
                             image[n] = new Image();
                             label[n] = new Label();
                             stackL[n] = new StackLayout();
-                            label[n].Text = m.LabelNameAR;
+                            label[n].Text = LangID == 1 ? m.LabelNameEN : m.LabelNameAR;
                             label[n].Style = (Style)Application.Current.Resources["labelStyle"];
                             label[n].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                             label[n].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
@@ -208,7 +208,7 @@ namespace IMPClient_V1._0.Views
                 // No NetWork ---
                 else if (arr[0].Equals("-2"))
                 {
-                    massegeNET.Text = arr[2];
+                    massegeNET.Text = LangID == 1 ? arr[1] : arr[2];
                     Button reload = new Button
                     {
                         Text = "Reload",
@@ -419,7 +419,7 @@ namespace IMPClient_V1._0.Views
                     }
                     catch (Exception)
                     {
-
+                        load.IsRunning = false;
                     }
                 }
             }

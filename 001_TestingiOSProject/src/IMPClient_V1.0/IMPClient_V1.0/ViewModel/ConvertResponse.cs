@@ -43,7 +43,7 @@ namespace IMPClient.ViewModel
         //AccountInfo: [0] user name, [1] password as sent at login, [3] CustomerID
         public string getCredintials(string[] accountInfo)
         {
-            return "&Username=" + accountInfo[0] + "&Password=" + accountInfo[1] + "&CustomerID=" + accountInfo[3];
+            return "&Username=" + Uri.EscapeDataString(accountInfo[0]) + "&Password=" + Uri.EscapeDataString(accountInfo[1]) + "&CustomerID=" + accountInfo[3];
         }
 
         //records of the first section, each split into its fields

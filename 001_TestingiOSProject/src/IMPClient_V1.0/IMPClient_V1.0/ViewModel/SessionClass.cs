@@ -7,12 +7,12 @@ namespace IMPClient.ViewModel
    public class SessionClass
     {
         /*
-         * this Funcation for calculte the Current minits
+         * this Funcation for calculte the Current time in minits
          * 
          * */
         public int getTime()
         {
-            return System.DateTime.Now.Minute;
+            return (int)(System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMinute);
         }
         /*
          * this funcation will check if the GAP in minites is more than the session time
@@ -21,7 +21,7 @@ namespace IMPClient.ViewModel
         public bool SesstionCheck()
         {
 
-            if (((getTime() - (App.SesstionNow)) % 60 + 60) % 60 > App.SesstionTime)
+            if (getTime() - App.SesstionNow > App.SesstionTime)
                 return true;
             else
             {

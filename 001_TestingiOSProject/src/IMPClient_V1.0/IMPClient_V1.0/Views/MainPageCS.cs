@@ -51,9 +51,9 @@ namespace IMPClient.Views
 				RestClient_API client = new RestClient_API();
 				client.setUrl(AcountInfo[2]);
 
-				var UrlParameters = "?ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
-
 				AcountInfo[5] = item.key;
+
+				var UrlParameters = "?ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
 
 				AcountInfo[9] = "95";
 

@@ -14,11 +14,14 @@ namespace IMPClient.Views.Authentication
             AccountInfo = accountInfo;
             zxing = new ZXingScannerView { IsScanning = true };
             zxing.OnScanResult += (result) =>
+            {
+                zxing.IsScanning = false;
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     App.QrData = result.Text;
                     await Navigation.PopModalAsync();
                 });
+            };
             Content = zxing;
         }
     }

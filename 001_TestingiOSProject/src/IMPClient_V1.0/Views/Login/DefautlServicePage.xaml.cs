@@ -98,6 +98,7 @@ namespace IMPClient_V1._0.Views.Login
                         new ConvertResponse().getLogout(Convert.ToInt32(AccountInfo[4]));
                     }
                 });
+                return;
             }
             if (new ConfigClass().GetKey("MainMenuWithMasterDetails").Equals("1"))
             {

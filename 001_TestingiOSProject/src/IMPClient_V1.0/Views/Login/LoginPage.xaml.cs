@@ -172,6 +172,8 @@ namespace IMPClient_V1._0.Views.Login
                                     string[] servers = Connect[1].Split('#');
                                     if (!servers[0].Equals("0"))
                                         AccountInfo[2] = servers[0];
+                                    else
+                                        AccountInfo[2] = new ConfigClass().GetKey("urlMode");
                                     if (servers[1].Equals("1") ||
                                         servers[2].Equals("1") ||
                                         servers[3].Equals("1"))
@@ -303,8 +305,8 @@ namespace IMPClient_V1._0.Views.Login
 
                                     if (IsSetDefultPage)
                                     {
-                                        var query = "?ServiceID=" + ServiceID + "&Username=" + AccountInfo[0] +
-                                                "&Password=" + AccountInfo[1] + " &CustomerID=" + SystemInfo[36] + "&AccountID=0" +
+                                        var query = "?ServiceID=" + ServiceID + "&Username=" + Uri.EscapeDataString(AccountInfo[0]) +
+                                                "&Password=" + Uri.EscapeDataString(AccountInfo[1]) + "&CustomerID=" + SystemInfo[36] + "&AccountID=0" +
                                                 "&LangID=" + SystemInfo[40];
 
                                         var page = new DefautlServicePage(AccountInfo,

@@ -165,8 +165,12 @@ namespace IMPClient_V1._0.Views.Services
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                stLoad.IsVisible = false;
+                Load.IsRunning = false;
+                PayStack.IsEnabled = true;
+                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, ex.Message, new txtClass(AccountInfo[4]).okBtn);
             }
         }
 

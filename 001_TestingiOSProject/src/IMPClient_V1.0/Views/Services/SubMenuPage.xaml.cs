@@ -19,8 +19,8 @@ namespace IMPClient_V1._0.Views.Services
         Label[] label;
         String[] key;
         String[] key2;
-        StackLayout[] stack = new StackLayout[20];
-        string[] screenKey = new string[20];
+        StackLayout[] stack = new StackLayout[50];
+        string[] screenKey = new string[50];
         string[] AcountInfo = new string[15];
         public SubMenuPage()
         {
@@ -216,11 +216,11 @@ namespace IMPClient_V1._0.Views.Services
         {
             RestClient_API restClient_ = new RestClient_API();
             restClient_.setUrl(AcountInfo[2]);
-            string URL = "?ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
             var item = e.SelectedItem as SubMenuItemData;
             if (item != null)
             {
                 AcountInfo[5] = item.key;
+                string URL = "?ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
                 AcountInfo[9] = "95";
                 AcountInfo[7] = item.screenkey;
                 if (AcountInfo[4].Equals("1"))
@@ -249,27 +249,35 @@ namespace IMPClient_V1._0.Views.Services
                 }
                 else if (item.screenkey[7].Equals('1'))
                 {
-                    load.IsRunning = true;
-
-                    String UrlTo = "ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
-                    string[] number = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Replace("\"}", "").Split(',');
-                    load.IsRunning = false;
-
-                    if (number[0].Equals("00"))
+                    try
                     {
+                        load.IsRunning = true;
 
-                        AcountInfo[14] = UrlTo;
-                        if (AcountInfo[4].Equals("1"))
+                        String UrlTo = "ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
+                        string[] number = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Replace("\"}", "").Split(',');
+                        load.IsRunning = false;
+
+                        if (number[0].Equals("00"))
                         {
-                            ReceiptPage receiptPage = new ReceiptPage(number[1], 1, AcountInfo);
-                            await Navigation.PushModalAsync(receiptPage);
+
+                            AcountInfo[14] = UrlTo;
+                            if (AcountInfo[4].Equals("1"))
+                            {
+                                ReceiptPage receiptPage = new ReceiptPage(number[1], 1, AcountInfo);
+                                await Navigation.PushModalAsync(receiptPage);
+                            }
+                            else
+                            {
+                                ReceiptPage receiptPage = new ReceiptPage(number[1], 1, AcountInfo);
+                                await Navigation.PushModalAsync(receiptPage);
+                            }
                         }
                         else
                         {
-                            ReceiptPage receiptPage = new ReceiptPage(number[1], 1, AcountInfo);
-                            await Navigation.PushModalAsync(receiptPage);
+                            await DisplayAlert(new txtClass(AcountInfo[4]).errTitle, number[1], new txtClass(AcountInfo[4]).okBtn);
                         }
                     }
+                    catch (Exception ex) { load.IsRunning = false; await DisplayAlert(new txtClass(AcountInfo[4]).errTitle, ex.Message, new txtClass(AcountInfo[4]).okBtn); }
                 }
                 else if (item.screenkey[8].Equals('1'))
                 {
@@ -329,12 +337,12 @@ namespace IMPClient_V1._0.Views.Services
             {
                 RestClient_API restClient_ = new RestClient_API();
                 restClient_.setUrl(AcountInfo[2]);
-                string URL = "?ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
                 for (int i = 0; i < stack.Length; i++)
                 {
                     if (sender == stack[i])
                     {
                         AcountInfo[5] = key[i];
+                        string URL = "?ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
                         AcountInfo[9] = "95";
                         AcountInfo[7] = screenKey[i];
                         AcountInfo[10] = label[i].Text;
@@ -399,7 +407,7 @@ namespace IMPClient_V1._0.Views.Services
 
                 }
             }
-            catch (Exception ex) { await DisplayAlert(new txtClass(AcountInfo[4]).errTitle, ex.ToString(), new txtClass(AcountInfo[4]).okBtn); }
+            catch (Exception ex) { load.IsRunning = false; await DisplayAlert(new txtClass(AcountInfo[4]).errTitle, ex.ToString(), new txtClass(AcountInfo[4]).okBtn); }
         }
 
     }

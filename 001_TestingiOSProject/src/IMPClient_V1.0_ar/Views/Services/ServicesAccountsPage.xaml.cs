@@ -177,7 +177,11 @@ namespace IMPClient_V1._0.Views.Services
                     {
                         count = re.Count / 2 + 1;
                     }
-                    TapGestureRecognizer[] label_click = new TapGestureRecognizer[10];
+                    TapGestureRecognizer[] label_click = new TapGestureRecognizer[re.Count];
+                    stack = new StackLayout[re.Count];
+                    key = new string[re.Count];
+                    image = new Image[re.Count];
+                    label = new Label[re.Count];
                     stacklayout.Spacing = 10;
                     Grid Grid1 = new Grid { RowSpacing = 3, ColumnSpacing = 3 };
 
@@ -305,7 +309,10 @@ namespace IMPClient_V1._0.Views.Services
                 }
                 else
                 {
-                    key = new string[10];
+                    key = new string[re.Count];
+                    stack = new StackLayout[re.Count];
+                    image = new Image[re.Count];
+                    label = new Label[re.Count];
                     int count = 0;
                     if (re.Count % 2 == 0)
                     {
@@ -315,7 +322,7 @@ namespace IMPClient_V1._0.Views.Services
                     {
                         count = re.Count / 2 + 1;
                     }
-                    TapGestureRecognizer[] label_click = new TapGestureRecognizer[10];
+                    TapGestureRecognizer[] label_click = new TapGestureRecognizer[re.Count];
                     stacklayout.Spacing = 10;
                     Grid Grid1 = new Grid { RowSpacing = 3, ColumnSpacing = 3 };
 
@@ -336,7 +343,7 @@ namespace IMPClient_V1._0.Views.Services
                     {
                         label[i1] = new Label
                         {
-                            Text = it.LabelNameEN,
+                            Text = AcountInfo[4].Equals("1") ? it.LabelNameEN : it.LabelNameAR,
                             FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize")),
                             TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor")),
                             HorizontalTextAlignment = TextAlignment.Center

@@ -196,8 +196,8 @@ namespace IMPClient_V1._0.Views.Services
                 {
                     client.setUrl(accountInfo[2]);
                     accountInfo[6] = item.acountId;
-                    String globalParameterString = "ServiceID=" + accountInfo[5] + "&Username=" + accountInfo[0] + "" +
-                                "&Password=" + accountInfo[1] + "&CustomerID=" + accountInfo[3] + "&AccountID=" + accountInfo[6] + ""
+                    String globalParameterString = "ServiceID=" + accountInfo[5] + "&Username=" + Uri.EscapeDataString(accountInfo[0]) + "" +
+                                "&Password=" + Uri.EscapeDataString(accountInfo[1]) + "&CustomerID=" + accountInfo[3] + "&AccountID=" + accountInfo[6] + ""
                                 + "&LangID=" + accountInfo[4];
                     accountInfo[14] = globalParameterString;
                     if (accountInfo[7][0].Equals('1'))// GetAccounts or not 
@@ -256,19 +256,19 @@ namespace IMPClient_V1._0.Views.Services
                     }
                     else if (accountInfo[7][7].Equals('1'))// Payment
                     {
-                        accountInfo[8] = "";
-                        accountInfo[9] = "";
                         load.IsRunning = true;
                         if (accountInfo[5].Equals("002"))
                         { min = "{\"FromDate\":\"\",\"ToDate\":\"\"}"; }
                         else if (accountInfo[7][1].Equals('1'))// if account input need more parameters
                         {
-                            String firstParameter_sec = accountInfo[8];
+                            String firstParameter_sec = "{" + accountInfo[8];
                             firstParameter_sec = firstParameter_sec.Remove(firstParameter_sec.Length - 1);
                             firstParameter_sec += "}";
                             min = firstParameter_sec;
                         }
                         else { min = ""; }
+                        accountInfo[8] = "";
+                        accountInfo[9] = "";
                         string pu = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, min), "Payment.aspx/Payment");
                         pu = pu.Replace("{\"d\":\"", "");
                         pu = pu.Replace("\"}", "");
@@ -320,7 +320,7 @@ namespace IMPClient_V1._0.Views.Services
                         load.IsRunning = false;
                     }
                 }
-                catch (Exception) { }
+                catch (Exception) { load.IsRunning = false; }
             }
             listView.SelectedItem = null;
         }
@@ -425,19 +425,19 @@ namespace IMPClient_V1._0.Views.Services
                         }
                         else if (accountInfo[7][7].Equals('1'))// Payment
                         {
-                            accountInfo[8] = "";
-                            accountInfo[9] = "";
                             load.IsRunning = true;
                             if (accountInfo[5].Equals("002"))
                             { min = "{\"FromDate\":\"\",\"ToDate\":\"\"}"; }
                             else if (accountInfo[7][1].Equals('1'))// if account input need more parameters
                             {
-                                String firstParameter = accountInfo[8];
+                                String firstParameter = "{" + accountInfo[8];
                                 firstParameter = firstParameter.Remove(firstParameter.Length - 1);
                                 firstParameter += "}";
                                 min = firstParameter;
                             }
                             else { min = ""; }
+                            accountInfo[8] = "";
+                            accountInfo[9] = "";
 
                             string pu = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, min), "Payment.aspx/Payment");
                             pu = pu.Replace("{\"d\":\"", "");
@@ -458,7 +458,7 @@ namespace IMPClient_V1._0.Views.Services
                                     }
                                     else if (accountInfo[5].Equals("000"))
                                     {
-                                        ReceiptPage page = new ReceiptPage(pu, 1, accountInfo);
+                                        ReceiptPage page = new ReceiptPage(arrResponse[0], 1, accountInfo);
                                         await Navigation.PushModalAsync(page);
                                     }
                                     else {
@@ -470,7 +470,7 @@ namespace IMPClient_V1._0.Views.Services
                                 {
                                     if (accountInfo[5].Equals("0147") || accountInfo[5].Equals("0148") || accountInfo[5].Equals("0149") || accountInfo[5].Equals("0150") || accountInfo[5].Equals("0160"))
                                     {
-                                        ReceiptPage page = new ReceiptPage(pu, 1, accountInfo);
+                                        ReceiptPage page = new ReceiptPage(parts[1], 1, accountInfo);
                                         await Navigation.PushModalAsync(page);
                                     }
                                     else if (accountInfo[5].Equals("000"))

@@ -213,7 +213,7 @@ namespace IMPClient_V1._0.Views.Services
             else if (page == 2)
             {
 
-                StackLayout[] stackLayout = new StackLayout[100000000];
+                StackLayout[] stackLayout = new StackLayout[Response.Split(';').Length * 6 + 1];
                 Grid grid = new Grid();
 
                 ScrollView scrollview = new ScrollView();
@@ -375,6 +375,7 @@ namespace IMPClient_V1._0.Views.Services
                 }
                 MainGrid.RowDefinitions = new RowDefinitionCollection();
                 List<ExchangeRateModel> Result = new ConvertResponse().ExchangeRate(Response);
+                this.Result = new ConvertResponse().ReceiptView(Response);
                 int count = 0;
                 for (int i = 0; i < Result.Count; i++)
                 {

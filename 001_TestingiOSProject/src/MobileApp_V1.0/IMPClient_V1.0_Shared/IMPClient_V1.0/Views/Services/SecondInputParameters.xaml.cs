@@ -146,7 +146,7 @@ namespace IMPClient_V1._0.Views.Services
 
         }
 
-        private static string JsonEscape(string value)
+        internal static string JsonEscape(string value)
         {
             if (value == null) return string.Empty;
             var sb = new System.Text.StringBuilder(value.Length);
@@ -679,7 +679,6 @@ namespace IMPClient_V1._0.Views.Services
                             firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + pickerValue + '"' + ',';
                             firstList = false;
                             UrlTo = UrlTo + item.ParameterKeyName + '=' + pickerValue + '&';
-                            NoError = true;
                         }
                         else
                         {
@@ -691,7 +690,7 @@ namespace IMPClient_V1._0.Views.Services
                     else if (item.ParametertypeID.Equals("20"))
                     {
 
-                        Stream image = await SignaturePad[i].GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true);
+                        using Stream image = await SignaturePad[i].GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true);
                         byte[] bytes = new byte[image.Length];
                         await image.ReadAsync(bytes, 0, (int)image.Length);
                          String SignatureDatabase = System.Convert.ToBase64String(bytes);
@@ -699,7 +698,7 @@ namespace IMPClient_V1._0.Views.Services
 
 
                         firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + SignatureDatabase + '"' + ',';
-                        UrlTo = UrlTo + item.ParameterKeyName + '=' + SignatureDatabase + '&';
+                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(SignatureDatabase) + '&';
 
 
                     }
@@ -827,6 +826,7 @@ namespace IMPClient_V1._0.Views.Services
                 }
             }
             catch (Exception ex) {
+                Paymentprocessing = false;
                 await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, ex.ToString() , new txtClass(AccountInfo[4]).okBtn);
             }
         }
@@ -886,7 +886,7 @@ namespace IMPClient_V1._0.Views.Services
 
 
             }
-            catch (Exception) { }
+            catch (Exception) { load.IsRunning = false; }
         }
     }
 }
