@@ -46,7 +46,7 @@ namespace Xamarin.Forms.Xaml
                 throw new XamlParseException("No embedded .xaml has x:Class " + callingType.FullName);
             var root = XDocument.Parse(xaml, LoadOptions.SetLineInfo).Root;
             var scope = new Dictionary<string, object>();
-            var element = (object)view as Element;
+            var element = view as Element;
             if (element != null)
                 element.NameScope = scope;
             new Loader(view, callingType, scope).Fill(view, root, null);
