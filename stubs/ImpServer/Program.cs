@@ -262,10 +262,10 @@ namespace ImpServer
             var sb = new StringBuilder("%PDF-1.4\n");
             var offs = new List<int>();
             for (int i = 0; i < objs.Length; i++) { offs.Add(sb.Length); sb.Append(i + 1).Append(" 0 obj\n").Append(objs[i]).Append("\nendobj\n"); }
-            int x = sb.Length;
+            int xref = sb.Length;
             sb.Append("xref\n0 ").Append(objs.Length + 1).Append("\n0000000000 65535 f \n");
             foreach (var o in offs) sb.Append(o.ToString("D10")).Append(" 00000 n \n");
-            sb.Append("trailer\n<< /Size ").Append(objs.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(x).Append("\n%%EOF\n");
+            sb.Append("trailer\n<< /Size ").Append(objs.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
             return Encoding.ASCII.GetBytes(sb.ToString());
         }
 
