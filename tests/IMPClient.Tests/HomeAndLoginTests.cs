@@ -138,7 +138,7 @@ namespace IMPClient.Tests
             if (!gps) { Assert.Empty(Server.Locations); return; }
             var at = Assert.Single(Server.Locations);
             Assert.Equal(("sara", "login"), (at.UserName, at.LocationFrom));
-            // the app writes the numbers in the culture it has just set (Arabic decimal mark "٫"): reported, not mended
+            // the app writes the numbers in the culture it has just set (Arabic decimal mark "٫")
             Assert.Equal((31.95, 35.91), (Number(at.Latitude), Number(at.Longitude)));
         }
 

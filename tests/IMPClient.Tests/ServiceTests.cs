@@ -291,7 +291,7 @@ namespace IMPClient.Tests
             Assert.Equal(875m, Server.Accounts.Single(a => a.Id == "10021").Balance);
             Assert.Equal(2, Server.Locations.Count);
             var sent = Server.Locations.Last();
-            // the app writes the position in the user's culture: Arabic decimal separator for sara (reported)
+            // the app writes the position in the user's culture: Arabic decimal separator for sara
             Assert.Equal(("sara", "31.95", "35.91"), (sent.UserName, sent.Latitude.Replace('\u066B', '.'), sent.Longitude.Replace('\u066B', '.')));
         }
     }
