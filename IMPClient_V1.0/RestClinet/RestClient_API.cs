@@ -390,12 +390,12 @@ namespace IMPClient.RestClinet
                 {
                     var response = await client.GetStringAsync(u);
 
-                    string[] imgResponseArray = response.Split(',');
-                    if (imgResponseArray[0].Equals("00"))
+                    string[] responseArray = response.Split(',');
+                    if (responseArray[0].Equals("00"))
                     {
                         if (pdForSendEmail == "1")
                         {
-                            return "00," + Url + imgResponseArray[1];
+                            return "00," + Url + responseArray[1];
                         }
                         else
                         {
@@ -404,7 +404,7 @@ namespace IMPClient.RestClinet
                     }
                     else
                     {
-                        return "-1," + imgResponseArray[1];
+                        return "-1," + responseArray[1];
 
                     }
                 }
@@ -428,8 +428,8 @@ namespace IMPClient.RestClinet
                 {
                     var response = await client.GetStringAsync(u);
 
-                    string[] imgResponseArray = response.Split(',');
-                    if (imgResponseArray[0].Equals("00"))
+                    string[] responseArray = response.Split(',');
+                    if (responseArray[0].Equals("00"))
                     {
 
                         return "Done";
@@ -437,7 +437,7 @@ namespace IMPClient.RestClinet
                     }
                     else
                     {
-                        return "-1," + imgResponseArray[1];
+                        return "-1," + responseArray[1];
 
                     }
                 }
