@@ -54,7 +54,6 @@ namespace IMPClient.RestClinet
         {
             string MessageNoInternet = "";
             string MessageTimeOut = "";
-            string response = "";
 
             if (isOnline())
             {
@@ -369,8 +368,7 @@ namespace IMPClient.RestClinet
                 using HttpClient httpClient = new HttpClient();
                 HttpContent contentPost = new StringContent(obj);
                 contentPost.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                string u = Url + URL;
-                HttpResponseMessage response = await httpClient.PostAsync(u, contentPost);
+                HttpResponseMessage response = await httpClient.PostAsync(Url + URL, contentPost);
                 var resultStr = await response.Content.ReadAsStringAsync();
 
                 return resultStr;
