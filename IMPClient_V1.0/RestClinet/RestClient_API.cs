@@ -54,7 +54,6 @@ namespace IMPClient.RestClinet
         {
             string MessageNoInternet = "";
             string MessageTimeOut = "";
-            string response = "";
 
             if (isOnline())
             {
@@ -369,8 +368,7 @@ namespace IMPClient.RestClinet
                 using HttpClient httpClient = new HttpClient();
                 HttpContent contentPost = new StringContent(obj);
                 contentPost.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                string u = Url + URL;
-                HttpResponseMessage response = await httpClient.PostAsync(u, contentPost);
+                HttpResponseMessage response = await httpClient.PostAsync(Url + URL, contentPost);
                 var resultStr = await response.Content.ReadAsStringAsync();
 
                 return resultStr;
@@ -390,12 +388,12 @@ namespace IMPClient.RestClinet
                 {
                     var response = await client.GetStringAsync(u);
 
-                    string[] imgResponseArray = response.Split(',');
-                    if (imgResponseArray[0].Equals("00"))
+                    string[] responseArray = response.Split(',');
+                    if (responseArray[0].Equals("00"))
                     {
                         if (pdForSendEmail == "1")
                         {
-                            return "00," + Url + imgResponseArray[1];
+                            return "00," + Url + responseArray[1];
                         }
                         else
                         {
@@ -404,7 +402,7 @@ namespace IMPClient.RestClinet
                     }
                     else
                     {
-                        return "-1," + imgResponseArray[1];
+                        return "-1," + responseArray[1];
 
                     }
                 }
@@ -428,8 +426,8 @@ namespace IMPClient.RestClinet
                 {
                     var response = await client.GetStringAsync(u);
 
-                    string[] imgResponseArray = response.Split(',');
-                    if (imgResponseArray[0].Equals("00"))
+                    string[] responseArray = response.Split(',');
+                    if (responseArray[0].Equals("00"))
                     {
 
                         return "Done";
@@ -437,7 +435,7 @@ namespace IMPClient.RestClinet
                     }
                     else
                     {
-                        return "-1," + imgResponseArray[1];
+                        return "-1," + responseArray[1];
 
                     }
                 }
