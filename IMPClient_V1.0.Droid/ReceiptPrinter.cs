@@ -11,7 +11,7 @@ namespace IMPClient_V1._0.Droid
      * */
     public class ReceiptPrinter : CilicoInterface
     {
-        public void Print(string HeaderText, bool PrintHeader, string ReceiptText, bool PrintExtra, string ExtraText, bool PrintQR, string QRData, int PrintType)
+        public void Print(string HeaderText, bool PrintHeader, string ReceiptText, bool PrintImage, string ImageBase64, bool PrintQR, string QRData, int PrintType)
         {
             if (PrintHeader)
                 Printer.PrintLine(HeaderText);
