@@ -17,7 +17,7 @@ namespace IMPClient.Tests
 {
     public class HomeAndLoginTests : AppTest
     {
-        // ---- the jobs ----
+        // ---- start, sign-in, menus, language and session ----
 
         [Fact]
         public void StartShowsTheConfiguredHomePageWithTheServersHomeMenu()
@@ -213,7 +213,7 @@ namespace IMPClient.Tests
             Assert.Contains("Exchange rates", Shown());                                  // in the user's language
         }
 
-        // ---- the rules they rest on ----
+        // ---- the session clock and the saved user name ----
 
         [Theory]
         [InlineData(5, false)]    // still open

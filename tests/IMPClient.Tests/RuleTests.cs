@@ -1,4 +1,4 @@
-// The rules the jobs rest on: the protocol parsers, credentials and encryption, the request bodies,
+// The rules underneath the pages: the protocol parsers, credentials and encryption, the request bodies,
 // the server's refusals, the client's time-out answers, the before-login data and the table columns.
 using System.Linq;
 using System.Text.Json;
