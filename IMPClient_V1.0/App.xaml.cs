@@ -35,7 +35,7 @@ namespace IMPClient_V1._0
         {
             InitializeComponent();
 
-            MainPage = HomeMenuPage(int.Parse("2"));
+            MainPage = HomeMenuPage(2);
         }
 
         // The home page that config HomeMenu names (1 HomePage, 2 HomePageWithSignIn, 3 HomeWithSignButtonPage)

@@ -198,7 +198,7 @@ namespace IMPClient_V1._0.Views.Login
                             client.setUrl(AccountInfo[2]);
 
                             string EncryptKey = new ConfigClass().GetKey("EncryptKey");
-                            int isPasswordEncrypted = string.IsNullOrEmpty(new ConfigClass().GetKey("PasswordIsEncrypt")) ? int.Parse("1") : int.Parse(new ConfigClass().GetKey("PasswordIsEncrypt"));
+                            int isPasswordEncrypted = string.IsNullOrEmpty(new ConfigClass().GetKey("PasswordIsEncrypt")) ? 1 : int.Parse(new ConfigClass().GetKey("PasswordIsEncrypt"));
                             string MyPassword = butPassword.Text; 
                             if (isPasswordEncrypted == 1)
                                 MyPassword = Crypto.Encrypt(butPassword.Text, EncryptKey.Replace("#", username.Text));
@@ -392,19 +392,19 @@ namespace IMPClient_V1._0.Views.Login
           string  HomeMenuNum = new ConfigClass().GetKey("HomeMenu");
               if(HomeMenuNum.Equals("2"))
                 {
-                    var page = new HomePageWithSignIn(int.Parse( "2"));
+                    var page = new HomePageWithSignIn(2);
                     NavigationPage.SetHasNavigationBar(page, false);
                     Application.Current.MainPage = new NavigationPage(page);
                 }
                 else if (HomeMenuNum.Equals("3"))
                 {
-                    var page = new HomeWithSignButtonPage(int.Parse("2"),false);
+                    var page = new HomeWithSignButtonPage(2,false);
                     NavigationPage.SetHasNavigationBar(page, false);
                     Application.Current.MainPage = new NavigationPage(page);
                 }
                 else if (HomeMenuNum.Equals("1"))
                 {
-                    var page = new HomePage(int.Parse("2"),false);
+                    var page = new HomePage(2,false);
                     NavigationPage.SetHasNavigationBar(page, false);
                     Application.Current.MainPage = new NavigationPage(page);
                 }
