@@ -100,9 +100,9 @@ namespace IMPClient_V1._0.Views.Login
                 try
                 {
                     IsSaved.OnColor=Color.FromHex(new ConfigClass().GetKey("color"));
-                    string ss = string.IsNullOrEmpty(App.AdditionalBoferLogin) == true ?
+                    string beforeLoginData = string.IsNullOrEmpty(App.AdditionalBoferLogin) == true ?
                       App.GetAdditionalData()+"" : App.AdditionalBoferLogin;
-                    LoginBackGround = string.IsNullOrEmpty(ss) ? "" : ss.Split('$')[0].Split('#')[1];
+                    LoginBackGround = string.IsNullOrEmpty(beforeLoginData) ? "" : beforeLoginData.Split('$')[0].Split('#')[1];
                 }
                 catch (Exception) { }
                 if (!string.IsNullOrEmpty(LoginBackGround) && !LoginBackGround.Equals("-1"))
@@ -161,7 +161,7 @@ namespace IMPClient_V1._0.Views.Login
                         RestClient_API client = new RestClient_API();
                         client.setUrl(new ConfigClass().GetKey("urlMode"));
 
-                        string v = new ConfigClass().GetKey("Version");
+                        string version = new ConfigClass().GetKey("Version");
                         var Connect = (await client.Connect(username.Text)).Split(',');
                         if (Connect[0].Equals("00"))
                         {
@@ -203,7 +203,7 @@ namespace IMPClient_V1._0.Views.Login
                             if (isPasswordEncrypted == 1)
                                 MyPassword = Crypto.Encrypt(butPassword.Text, EncryptKey.Replace("#", username.Text));
 
-                            string Response = await client.userLogin(username.Text, MyPassword, v, langId + "&PasswordEncrypted=" + isPasswordEncrypted);
+                            string Response = await client.userLogin(username.Text, MyPassword, version, langId + "&PasswordEncrypted=" + isPasswordEncrypted);
                             var welcome = Response.Split(',');
                             AccountInfo[0] = username.Text;
                             AccountInfo[1] = MyPassword;
@@ -282,10 +282,10 @@ namespace IMPClient_V1._0.Views.Login
                                             {
                                                 if (!string.IsNullOrEmpty(result[1]))
                                                 {
-                                                    var md = result[1].Split('$')[1].Split('#')[0].Split('%');
+                                                    var defaultPage = result[1].Split('$')[1].Split('#')[0].Split('%');
 
-                                                    ServiceID = md[0];
-                                                    defaulturl = md[1];
+                                                    ServiceID = defaultPage[0];
+                                                    defaulturl = defaultPage[1];
 
                                                     if (!ServiceID.Equals("-1") && !string.IsNullOrEmpty(defaulturl))
                                                         IsSetDefultPage = true;
@@ -321,14 +321,14 @@ namespace IMPClient_V1._0.Views.Login
                                         {
                                             if (new ConfigClass().GetKey("MainMenuWithMasterDetails").Equals("1"))
                                             {
-                                                var treeListExample = new IMPClient.Views.MainPageCS(AccountInfo, false);
-                                                Application.Current.MainPage = treeListExample;
+                                                var mainPage = new IMPClient.Views.MainPageCS(AccountInfo, false);
+                                                Application.Current.MainPage = mainPage;
                                             }
                                             else
                                             {
-                                                var maintreeListExample = new MainMenuPage(AccountInfo, false);
-                                                NavigationPage.SetHasNavigationBar(maintreeListExample, false);
-                                                Application.Current.MainPage = new NavigationPage(maintreeListExample);
+                                                var mainMenuPage = new MainMenuPage(AccountInfo, false);
+                                                NavigationPage.SetHasNavigationBar(mainMenuPage, false);
+                                                Application.Current.MainPage = new NavigationPage(mainMenuPage);
                                             }
                                         }
                                         else
@@ -373,16 +373,16 @@ namespace IMPClient_V1._0.Views.Login
         {
             string url = new ConfigClass().GetKey("RegisterNewUseUrl");
             url = url.Contains("http") ? url : new ConfigClass().GetKey(new ConfigClass().GetKey("urlMode")) + url;
-            var ControlPage = new WebViewPage(url, langId + "");
-            await Navigation.PushModalAsync(ControlPage);
+            var webViewPage = new WebViewPage(url, langId + "");
+            await Navigation.PushModalAsync(webViewPage);
         }
         async void ForgatePassword_Clicked(object sender, EventArgs e)
         {
             string url = new ConfigClass().GetKey("ForgatePasswordUrl");
 
             url = url.Contains("http") ? url : new ConfigClass().GetKey(new ConfigClass().GetKey("urlMode")) + url;
-            var ControlPage = new WebViewPage(url , langId + "");
-            await Navigation.PushModalAsync(ControlPage);
+            var webViewPage = new WebViewPage(url , langId + "");
+            await Navigation.PushModalAsync(webViewPage);
         }
 
         protected override bool OnBackButtonPressed()
