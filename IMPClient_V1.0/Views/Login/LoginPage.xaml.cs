@@ -186,8 +186,7 @@ namespace IMPClient_V1._0.Views.Login
                                     {
                                         Plugin.Geolocator.Abstractions.IGeolocator locator = Plugin.Geolocator.CrossGeolocator.Current;
                                         locator.DesiredAccuracy = 50;
-                                        var position1 = await locator.GetPositionAsync(timeoutMilliseconds: 10000);
-                                        position = position1;
+                                        position = await locator.GetPositionAsync(timeoutMilliseconds: 10000);
                                         RunLocationTOLogin = true;
                                     }
                                 }
