@@ -116,8 +116,7 @@ namespace IMPClient_V1._0.Views
                     load.IsVisible = false;
                     massegeNET.IsVisible = false;
                     MainMenu = new ConvertResponse().GetMenuItem(arr[1]);
-                    menuItem m1 = MainMenu.First();
-                    MainMenu.Remove(m1);
+                    MainMenu.Remove(MainMenu.First());
                     // Check if the type of menu is List or Grid........
                     if (MenuTypeId == 1)
                     {
