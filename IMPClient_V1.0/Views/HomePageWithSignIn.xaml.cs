@@ -313,17 +313,17 @@ namespace IMPClient_V1._0.Views
             {
                 if (item.key.Equals("1"))
                 {
-                    string loginUrl = "";
+                    string pageUrl = "";
 
                     if (item.URL.Contains("http"))
                     {
-                        loginUrl = item.URL;
+                        pageUrl = item.URL;
                     }
                     else
                     {
-                        loginUrl = new ConfigClass().GetKey(new ConfigClass().GetKey("urlMode")) + item.URL;
+                        pageUrl = new ConfigClass().GetKey(new ConfigClass().GetKey("urlMode")) + item.URL;
                     }
-                    WebViewPage webViewPage = new WebViewPage(loginUrl, LangID.ToString());
+                    WebViewPage webViewPage = new WebViewPage(pageUrl, LangID.ToString());
                     await Navigation.PushModalAsync(webViewPage);
                 }
                 else if (item.key.Equals("0") && item.key2.Equals("0"))
@@ -437,17 +437,17 @@ namespace IMPClient_V1._0.Views
                     {
                         if (keys[i].Equals("1"))
                         {
-                            string url2 = "";
+                            string pageUrl = "";
 
                             if (url[i].Contains("http"))
                             {
-                                url2 = url[i];
+                                pageUrl = url[i];
                             }
                             else
                             {
-                                url2 = new ConfigClass().GetKey("2") + url[i];
+                                pageUrl = new ConfigClass().GetKey("2") + url[i];
                             }
-                            WebViewPage webViewPage = new WebViewPage(url2, LangID.ToString());
+                            WebViewPage webViewPage = new WebViewPage(pageUrl, LangID.ToString());
                             await Navigation.PushModalAsync(webViewPage);
                         }
                         else if (keys[i].Equals("0") && !url[i].Equals("-1"))
