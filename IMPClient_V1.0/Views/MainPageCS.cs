@@ -207,12 +207,12 @@ namespace IMPClient.Views
 			var imageUser = "";
 			if (!string.IsNullOrEmpty(App.AdditionalString))
 			{
-				var TempArray = (App.AdditionalString).Split(',');
-				if (TempArray[0].Equals("00"))
+				var additionalData = (App.AdditionalString).Split(',');
+				if (additionalData[0].Equals("00"))
 				{
-					if (!string.IsNullOrEmpty(TempArray[1]))
+					if (!string.IsNullOrEmpty(additionalData[1]))
 					{
-						imageUser = TempArray[1].Split('$')[1].Split('#')[1];
+						imageUser = additionalData[1].Split('$')[1].Split('#')[1];
 					}
 				}
 			}
@@ -262,7 +262,7 @@ namespace IMPClient.Views
 		async void GetData (string user,string pass)
 		{
 			try{
-				List<MasterPageItemList> temp = new List<MasterPageItemList>();
+				List<MasterPageItemList> menuGroups = new List<MasterPageItemList>();
 				RestClient_API client = new RestClient_API();
 				client.setUrl(AccountInfo[2]);
 				
@@ -308,12 +308,12 @@ namespace IMPClient.Views
 							var SideMenuData = new List<SideMenuModel>();
 							if (!string.IsNullOrEmpty(App.AdditionalString))
 							{
-								var TempArrayResponse = (App.AdditionalString).Split(',');
-								if (TempArrayResponse[0].Equals("00"))
+								var additionalData = (App.AdditionalString).Split(',');
+								if (additionalData[0].Equals("00"))
 								{
-									if (!string.IsNullOrEmpty(TempArrayResponse[1]))
+									if (!string.IsNullOrEmpty(additionalData[1]))
 									{
-										SideMenuData = new ConvertResponse().GetSideMenuData(TempArrayResponse[1].Split('$')[0]);
+										SideMenuData = new ConvertResponse().GetSideMenuData(additionalData[1].Split('$')[0]);
 
 									}
 								}
@@ -359,7 +359,7 @@ namespace IMPClient.Views
 
 
 										}
-									temp.Add(master);
+									menuGroups.Add(master);
 								}
 
 							
@@ -370,7 +370,7 @@ namespace IMPClient.Views
 
 
 
-				listView.ItemsSource = temp;
+				listView.ItemsSource = menuGroups;
 
 			}
 			catch(Exception)
