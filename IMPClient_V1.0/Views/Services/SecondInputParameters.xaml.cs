@@ -249,8 +249,8 @@ namespace IMPClient_V1._0.Views.Services
                 {
                     Image img = new Image();
                     img.Source = "qrimage.png";
-                    img.WidthRequest = (double)((App.ScreenWidth / 3) * 2);
-                    img.HeightRequest = ((double)(App.ScreenWidth / 3) * 2);
+                    img.WidthRequest = (App.ScreenWidth / 3) * 2;
+                    img.HeightRequest = (App.ScreenWidth / 3) * 2;
                     img.HorizontalOptions = LayoutOptions.CenterAndExpand;
                     img.VerticalOptions = LayoutOptions.CenterAndExpand;
                     Label label1 = new Label();
@@ -307,7 +307,7 @@ namespace IMPClient_V1._0.Views.Services
 
                         entry[i].Keyboard = Keyboard.Numeric;
                        
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         mainStack.Children.Add(label[i]);
 
@@ -337,7 +337,7 @@ namespace IMPClient_V1._0.Views.Services
                         }
                         entry[i].HorizontalOptions = LayoutOptions.FillAndExpand;
 
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         mainStack.Children.Add(label[i]);
 
@@ -367,7 +367,7 @@ namespace IMPClient_V1._0.Views.Services
                         }
                         entry[i].HorizontalOptions = LayoutOptions.FillAndExpand;
                         entry[i].IsPassword = true;
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         mainStack.Children.Add(label[i]);
 
@@ -435,7 +435,7 @@ namespace IMPClient_V1._0.Views.Services
                             label[i].Text = item.HeaderArabicLabel;
                             label[i].HorizontalTextAlignment = GetLabelDir();
                         }
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         pekerIdex = i;
                         mainStack.Children.Add(label[i]);
@@ -471,7 +471,7 @@ namespace IMPClient_V1._0.Views.Services
                             label[i].Text = item.HeaderArabicLabel;
                             label[i].HorizontalTextAlignment = GetLabelDir();
                         }
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
 
                         mainStack.Children.Add(label[i]);
@@ -492,7 +492,7 @@ namespace IMPClient_V1._0.Views.Services
                         this.SignaturePad[i].HeightRequest = 300;
 
                         label[i].Text = item.HeaderEnglishLabel;
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         mainStack.Children.Add(label[i]);
                       
