@@ -185,7 +185,7 @@ namespace IMPClient_V1._0.Views.Services
                 parameters = new List<ServicesParametersInput>();
                 RestClient_API client2 = new RestClient_API();
                 client2.setUrl(AccountInfo[2]);
-                string x = null;
+                string serviceProfile = null;
                 string[] kay = new string[2];
                 if (AccountInfo[9].Contains("@"))
                 {
@@ -196,17 +196,17 @@ namespace IMPClient_V1._0.Views.Services
                     kay = new string[2];
                     kay[0] = AccountInfo[9];
                 }
-                x = await client2.GetServiceProfile(Convert.ToInt32(AccountInfo[4]), 2, AccountInfo[6], kay[0], AccountInfo[5], AccountInfo[0], new ConvertResponse().getCredintials(AccountInfo)+kay[1]);
+                serviceProfile = await client2.GetServiceProfile(Convert.ToInt32(AccountInfo[4]), 2, AccountInfo[6], kay[0], AccountInfo[5], AccountInfo[0], new ConvertResponse().getCredintials(AccountInfo)+kay[1]);
                 load.IsRunning = false;
-                string[] xx= x.Split(',');
-                if (xx[0].Equals("00"))
+                string[] results= serviceProfile.Split(',');
+                if (results[0].Equals("00"))
                 {
                     load.IsVisible = false;
-                    parameters = new ConvertResponse().GetServicesParametersInput(xx[1]);
-                    if (x.Contains("$"))
+                    parameters = new ConvertResponse().GetServicesParametersInput(results[1]);
+                    if (serviceProfile.Contains("$"))
                     {
                         Qr = true;
-                        ExtraUrl = xx[1].Split('$');
+                        ExtraUrl = results[1].Split('$');
                         if (ExtraUrl[1].Equals("1"))
                         {
                             if (!string.IsNullOrEmpty(ExtraUrl[0]))
@@ -231,14 +231,14 @@ namespace IMPClient_V1._0.Views.Services
                         FPButton.IsVisible = false;
                     }
                 }
-                else if (xx[0].Equals("-2")|| xx[0].Equals("-1"))
+                else if (results[0].Equals("-2")|| results[0].Equals("-1"))
                 {
-                    await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, xx[1], new txtClass(AccountInfo[4]).okBtn);                    
+                    await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, results[1], new txtClass(AccountInfo[4]).okBtn);                    
                     await Navigation.PopModalAsync();
                 }
                 else
                 {
-                    massegeNET.Text = x;
+                    massegeNET.Text = serviceProfile;
                     load.IsVisible = false;
                 }
 
@@ -605,25 +605,25 @@ namespace IMPClient_V1._0.Views.Services
                 {
                     if (item.ParametertypeID.Equals("1"))
                     {
-                        string y = entry[i].Text;
+                        string input = entry[i].Text;
 
-                       firstParameter=firstParameter+'"'+ item.ParameterKeyName+'"'+':'+ '"' + JsonEscape(y) + '"'+',';
-                        UrlTo =UrlTo+ item.ParameterKeyName + '=' + Uri.EscapeDataString(y ?? string.Empty) + '&';
+                       firstParameter=firstParameter+'"'+ item.ParameterKeyName+'"'+':'+ '"' + JsonEscape(input) + '"'+',';
+                        UrlTo =UrlTo+ item.ParameterKeyName + '=' + Uri.EscapeDataString(input ?? string.Empty) + '&';
 
                     }
                     else if (item.ParametertypeID.Equals("11"))
                     {
-                        string y = entry[i].Text;
+                        string input = entry[i].Text;
 
-                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + JsonEscape(y) + '"' + ',';
-                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(y ?? string.Empty) + '&';
+                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + JsonEscape(input) + '"' + ',';
+                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(input ?? string.Empty) + '&';
                     }
                     else if (item.ParametertypeID.Equals("12"))
                     {
-                        string y = entry[i].Text;
+                        string input = entry[i].Text;
 
-                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + JsonEscape(y) + '"' + ',';
-                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(y ?? string.Empty) + '&';
+                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + JsonEscape(input) + '"' + ',';
+                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(input ?? string.Empty) + '&';
                     }
                     else if (item.ParametertypeID.Equals("4"))
                     {
@@ -693,12 +693,12 @@ namespace IMPClient_V1._0.Views.Services
                         using Stream image = await SignaturePad[i].GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true);
                         byte[] bytes = new byte[image.Length];
                         await image.ReadAsync(bytes, 0, (int)image.Length);
-                         String SignatureDatabase = System.Convert.ToBase64String(bytes);
+                         String SignatureBase64 = System.Convert.ToBase64String(bytes);
 
 
 
-                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + SignatureDatabase + '"' + ',';
-                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(SignatureDatabase) + '&';
+                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + SignatureBase64 + '"' + ',';
+                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(SignatureBase64) + '&';
 
 
                     }
@@ -863,14 +863,14 @@ namespace IMPClient_V1._0.Views.Services
                     {
                         load.IsRunning = true;
                         string[] MassgeFromServer = (await client.ChangeSystemLang(AccountInfo[4], AccountInfo[3], languageID)).Replace("##", "#").Split(',')[1].Split('#');
-                        string x = "";
+                        string message = "";
                         foreach (string item in MassgeFromServer)
                         {
-                            x += item + "\n";
+                            message += item + "\n";
 
                         }
                         load.IsRunning = false;
-                        await DisplayAlert("Change Language", x, new txtClass(AccountInfo[4]).okBtn);
+                        await DisplayAlert("Change Language", message, new txtClass(AccountInfo[4]).okBtn);
                     }
 
                 }
