@@ -725,9 +725,8 @@ namespace IMPClient_V1._0.Views.Services
                         firstParameter+= ","+ '"' + "InguiryID" + '"' + ':' + '"' + "0"  + '"' +"}";
                         string response = await client.PostAsync(new CustomJsonClass().GetJsonReguset(AccountInfo, firstParameter), "Inquiry.aspx/Inquiry");
                         response = response.Replace("{\"d\":\"", ""); response = response.Replace("\"}", "");
-                        string Transaction_ID = response;
                         string code = response.Substring(0, 2);
-                        string ResponseDescription =Transaction_ID.Substring(3,Transaction_ID.Length-3);
+                        string ResponseDescription =response.Substring(3,response.Length-3);
                         load.IsRunning = false;
                         load.IsVisible = false;
                         if (code.Equals("00"))
@@ -761,9 +760,8 @@ namespace IMPClient_V1._0.Views.Services
                                 App.backButton = true;
                                 string response = await client.PostAsync(new CustomJsonClass().GetJsonReguset(AccountInfo, firstParameter), "Payment.aspx/Payment");
                                 response = response.Replace("{\"d\":\"", ""); response = response.Replace("\"}", "");
-                                string Transaction_ID = response;
                                 string code = response.Substring(0, 2);
-                                string ResponseDescription = Transaction_ID.Substring(3, Transaction_ID.Length - 3);
+                                string ResponseDescription = response.Substring(3, response.Length - 3);
                                 string[] words = response.Split(',');
                                 load.IsRunning = false;
                                 load.IsVisible = false;
