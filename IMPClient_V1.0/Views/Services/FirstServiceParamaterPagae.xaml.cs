@@ -130,18 +130,18 @@ namespace IMPClient_V1._0.Views.Services
                 parameters = new List<ServicesParametersInput>();
                 RestClient_API client = new RestClient_API();
                 client.setUrl(AccountInfo[2]);
-                string gestureData = null;
+                string serviceProfile = null;
 
-                gestureData = await client.GetServiceProfile(Convert.ToInt32(AccountInfo[4]), 1, AccountInfo[6],
+                serviceProfile = await client.GetServiceProfile(Convert.ToInt32(AccountInfo[4]), 1, AccountInfo[6],
                     "95", AccountInfo[5], AccountInfo[0], new ConvertResponse().getCredintials(AccountInfo));
                 load.IsRunning = false;
-                string[] results = gestureData.Split(',');
+                string[] results = serviceProfile.Split(',');
                 if (results[0].Equals("00"))
                 {
 
                     load.IsVisible = false;
                     parameters = new ConvertResponse().GetServicesParametersInput(results[1]);
-                    if (gestureData.Contains("$"))
+                    if (serviceProfile.Contains("$"))
                     {
                         Qr = true;
                         ExtraUrl = results[1].Split('$');
@@ -180,7 +180,7 @@ namespace IMPClient_V1._0.Views.Services
                 }
                 else
                 {
-                    massegeNET.Text = gestureData;
+                    massegeNET.Text = serviceProfile;
                     load.IsVisible = false;
                 }
                 int t = 0;
