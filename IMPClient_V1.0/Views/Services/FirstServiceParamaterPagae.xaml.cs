@@ -184,8 +184,8 @@ namespace IMPClient_V1._0.Views.Services
                     load.IsVisible = false;
                 }
                 int t = 0;
-                int x = 0;
-                int y = 0;
+                int datePickerN = 0;
+                int pickerN = 0;
                 if (SecandQR && parameters.Count == 0)
                 {
                     Image img = new Image();
@@ -366,7 +366,7 @@ namespace IMPClient_V1._0.Views.Services
                         pekerIdex = t;
                         mainStack.Children.Add(label[t]);
                         mainStack.Children.Add(picker[t]);
-                        y++;
+                        pickerN++;
 
 
                         foreach (paramterValue para in serviceParameter.ParameterValues)
@@ -402,7 +402,7 @@ namespace IMPClient_V1._0.Views.Services
                         mainStack.Children.Add(dataPicker[t]);
                         date[t] = new DateTime();
                         date[t] = dataPicker[t].Date;
-                        x++;
+                        datePickerN++;
                     }
                     t++;
                 }
