@@ -408,10 +408,10 @@ namespace IMPClient_V1._0.Views.Services
                 }
 
             }
-            catch (Exception z)
+            catch (Exception ex)
             {
                 load.IsRunning = false;
-                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, z.Message, new txtClass(AccountInfo[4]).okBtn);
+                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, ex.Message, new txtClass(AccountInfo[4]).okBtn);
             }
         }
 
@@ -480,7 +480,7 @@ namespace IMPClient_V1._0.Views.Services
                 await backbtn.ScaleTo(1, 400, Easing.CubicOut); await Navigation.PopModalAsync();
 
             }
-            catch (Exception z)
+            catch (Exception ex)
             {
 
             }
@@ -506,7 +506,7 @@ namespace IMPClient_V1._0.Views.Services
                     Application.Current.MainPage = new NavigationPage(mmP);
                 }
             }
-            catch (Exception z)
+            catch (Exception ex)
             {
 
             }
@@ -611,7 +611,7 @@ namespace IMPClient_V1._0.Views.Services
                 }
             }
 
-            catch (Exception z)
+            catch (Exception ex)
             {
 
             }
