@@ -103,8 +103,8 @@ namespace IMPClient_V1._0.Views.Services
             {
                 if (AccountInfo[7][5].Equals('1'))
                 {
-                    var homepage = new SecondInputParameters(AccountInfo);
-                    await Navigation.PushModalAsync(homepage);
+                    var secondInputParameters = new SecondInputParameters(AccountInfo);
+                    await Navigation.PushModalAsync(secondInputParameters);
                 }
             }
             catch (Exception) { }
@@ -113,9 +113,9 @@ namespace IMPClient_V1._0.Views.Services
         {
             try
             {
-                var TopupPage = new MainMenuPage(AccountInfo, true);
-                NavigationPage.SetHasNavigationBar(TopupPage, false);
-                Application.Current.MainPage = new NavigationPage(TopupPage);
+                var mainMenuPage = new MainMenuPage(AccountInfo, true);
+                NavigationPage.SetHasNavigationBar(mainMenuPage, false);
+                Application.Current.MainPage = new NavigationPage(mainMenuPage);
             }
             catch (Exception) { }
         }
