@@ -128,11 +128,10 @@ namespace IMPClient_V1._0.Views.Services
                         string PayResult = await client.PostAsync(new CustomJsonClass().GetJsonReguset(AccountInfo, AccountInfo[13]), "Payment.aspx/Payment");
                         stLoad.IsVisible = false;
                         Load.IsRunning = false;
-                        string content2 = (PayResult.Replace("{\"d\":\"", "")).Replace("\"}", "");
-                        string tranNoTemp = content2;
-                        string ResCode = content2.Substring(0, 2);
-                        String tranNoResult = tranNoTemp.Substring(3, tranNoTemp.Length - 3);
-                        string[] ResMessageArr = content2.Split(',');
+                        string content = (PayResult.Replace("{\"d\":\"", "")).Replace("\"}", "");
+                        string ResCode = content.Substring(0, 2);
+                        String tranNoResult = content.Substring(3, content.Length - 3);
+                        string[] ResMessageArr = content.Split(',');
                         if (ResCode.Equals("00"))
                         {
                             ReceiptPage receiptPage;
