@@ -49,9 +49,7 @@ namespace IMPClient_V1._0.Views.Services
         //when browse clicked
         async void browse_Clicked(object sender, EventArgs e)
         {
-            string str = await _Media.Browse_Photo();
-
-            string base64 = str;
+            string base64 = await _Media.Browse_Photo();
 
             App.Base64 = base64;
 
@@ -62,8 +60,7 @@ namespace IMPClient_V1._0.Views.Services
         //when take photo clicked
         async void TakePhoto_Clicked(object sender, EventArgs e)
         {
-            string str = await _Media.TakePhoto();
-            string base64 = str;
+            string base64 = await _Media.TakePhoto();
 
             App.Base64 = base64;
             Photo.Source = ImageSource.FromStream(() => new MemoryStream(Convert.FromBase64String(base64)));
