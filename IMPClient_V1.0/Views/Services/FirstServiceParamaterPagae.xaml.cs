@@ -130,18 +130,18 @@ namespace IMPClient_V1._0.Views.Services
                 parameters = new List<ServicesParametersInput>();
                 RestClient_API client = new RestClient_API();
                 client.setUrl(AccountInfo[2]);
-                string gestureData = null;
+                string serviceProfile = null;
 
-                gestureData = await client.GetServiceProfile(Convert.ToInt32(AccountInfo[4]), 1, AccountInfo[6],
+                serviceProfile = await client.GetServiceProfile(Convert.ToInt32(AccountInfo[4]), 1, AccountInfo[6],
                     "95", AccountInfo[5], AccountInfo[0], new ConvertResponse().getCredintials(AccountInfo));
                 load.IsRunning = false;
-                string[] results = gestureData.Split(',');
+                string[] results = serviceProfile.Split(',');
                 if (results[0].Equals("00"))
                 {
 
                     load.IsVisible = false;
                     parameters = new ConvertResponse().GetServicesParametersInput(results[1]);
-                    if (gestureData.Contains("$"))
+                    if (serviceProfile.Contains("$"))
                     {
                         Qr = true;
                         ExtraUrl = results[1].Split('$');
@@ -180,12 +180,12 @@ namespace IMPClient_V1._0.Views.Services
                 }
                 else
                 {
-                    massegeNET.Text = gestureData;
+                    massegeNET.Text = serviceProfile;
                     load.IsVisible = false;
                 }
                 int t = 0;
-                int x = 0;
-                int y = 0;
+                int datePickerN = 0;
+                int pickerN = 0;
                 if (SecandQR && parameters.Count == 0)
                 {
                     Image img = new Image();
@@ -366,7 +366,7 @@ namespace IMPClient_V1._0.Views.Services
                         pekerIdex = t;
                         mainStack.Children.Add(label[t]);
                         mainStack.Children.Add(picker[t]);
-                        y++;
+                        pickerN++;
 
 
                         foreach (paramterValue para in serviceParameter.ParameterValues)
@@ -402,16 +402,16 @@ namespace IMPClient_V1._0.Views.Services
                         mainStack.Children.Add(dataPicker[t]);
                         date[t] = new DateTime();
                         date[t] = dataPicker[t].Date;
-                        x++;
+                        datePickerN++;
                     }
                     t++;
                 }
 
             }
-            catch (Exception z)
+            catch (Exception ex)
             {
                 load.IsRunning = false;
-                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, z.Message, new txtClass(AccountInfo[4]).okBtn);
+                await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, ex.Message, new txtClass(AccountInfo[4]).okBtn);
             }
         }
 
@@ -480,7 +480,7 @@ namespace IMPClient_V1._0.Views.Services
                 await backbtn.ScaleTo(1, 400, Easing.CubicOut); await Navigation.PopModalAsync();
 
             }
-            catch (Exception z)
+            catch (Exception ex)
             {
 
             }
@@ -506,7 +506,7 @@ namespace IMPClient_V1._0.Views.Services
                     Application.Current.MainPage = new NavigationPage(mmP);
                 }
             }
-            catch (Exception z)
+            catch (Exception ex)
             {
 
             }
@@ -611,7 +611,7 @@ namespace IMPClient_V1._0.Views.Services
                 }
             }
 
-            catch (Exception z)
+            catch (Exception ex)
             {
 
             }

@@ -185,7 +185,7 @@ namespace IMPClient_V1._0.Views.Services
                 parameters = new List<ServicesParametersInput>();
                 RestClient_API client2 = new RestClient_API();
                 client2.setUrl(AccountInfo[2]);
-                string x = null;
+                string serviceProfile = null;
                 string[] kay = new string[2];
                 if (AccountInfo[9].Contains("@"))
                 {
@@ -196,17 +196,17 @@ namespace IMPClient_V1._0.Views.Services
                     kay = new string[2];
                     kay[0] = AccountInfo[9];
                 }
-                x = await client2.GetServiceProfile(Convert.ToInt32(AccountInfo[4]), 2, AccountInfo[6], kay[0], AccountInfo[5], AccountInfo[0], new ConvertResponse().getCredintials(AccountInfo)+kay[1]);
+                serviceProfile = await client2.GetServiceProfile(Convert.ToInt32(AccountInfo[4]), 2, AccountInfo[6], kay[0], AccountInfo[5], AccountInfo[0], new ConvertResponse().getCredintials(AccountInfo)+kay[1]);
                 load.IsRunning = false;
-                string[] xx= x.Split(',');
-                if (xx[0].Equals("00"))
+                string[] results= serviceProfile.Split(',');
+                if (results[0].Equals("00"))
                 {
                     load.IsVisible = false;
-                    parameters = new ConvertResponse().GetServicesParametersInput(xx[1]);
-                    if (x.Contains("$"))
+                    parameters = new ConvertResponse().GetServicesParametersInput(results[1]);
+                    if (serviceProfile.Contains("$"))
                     {
                         Qr = true;
-                        ExtraUrl = xx[1].Split('$');
+                        ExtraUrl = results[1].Split('$');
                         if (ExtraUrl[1].Equals("1"))
                         {
                             if (!string.IsNullOrEmpty(ExtraUrl[0]))
@@ -231,14 +231,14 @@ namespace IMPClient_V1._0.Views.Services
                         FPButton.IsVisible = false;
                     }
                 }
-                else if (xx[0].Equals("-2")|| xx[0].Equals("-1"))
+                else if (results[0].Equals("-2")|| results[0].Equals("-1"))
                 {
-                    await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, xx[1], new txtClass(AccountInfo[4]).okBtn);                    
+                    await DisplayAlert(new txtClass(AccountInfo[4]).errTitle, results[1], new txtClass(AccountInfo[4]).okBtn);                    
                     await Navigation.PopModalAsync();
                 }
                 else
                 {
-                    massegeNET.Text = x;
+                    massegeNET.Text = serviceProfile;
                     load.IsVisible = false;
                 }
 
@@ -249,8 +249,8 @@ namespace IMPClient_V1._0.Views.Services
                 {
                     Image img = new Image();
                     img.Source = "qrimage.png";
-                    img.WidthRequest = (double)((App.ScreenWidth / 3) * 2);
-                    img.HeightRequest = ((double)(App.ScreenWidth / 3) * 2);
+                    img.WidthRequest = (App.ScreenWidth / 3) * 2;
+                    img.HeightRequest = (App.ScreenWidth / 3) * 2;
                     img.HorizontalOptions = LayoutOptions.CenterAndExpand;
                     img.VerticalOptions = LayoutOptions.CenterAndExpand;
                     Label label1 = new Label();
@@ -307,7 +307,7 @@ namespace IMPClient_V1._0.Views.Services
 
                         entry[i].Keyboard = Keyboard.Numeric;
                        
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         mainStack.Children.Add(label[i]);
 
@@ -337,7 +337,7 @@ namespace IMPClient_V1._0.Views.Services
                         }
                         entry[i].HorizontalOptions = LayoutOptions.FillAndExpand;
 
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         mainStack.Children.Add(label[i]);
 
@@ -367,7 +367,7 @@ namespace IMPClient_V1._0.Views.Services
                         }
                         entry[i].HorizontalOptions = LayoutOptions.FillAndExpand;
                         entry[i].IsPassword = true;
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         mainStack.Children.Add(label[i]);
 
@@ -435,7 +435,7 @@ namespace IMPClient_V1._0.Views.Services
                             label[i].Text = item.HeaderArabicLabel;
                             label[i].HorizontalTextAlignment = GetLabelDir();
                         }
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         pekerIdex = i;
                         mainStack.Children.Add(label[i]);
@@ -471,7 +471,7 @@ namespace IMPClient_V1._0.Views.Services
                             label[i].Text = item.HeaderArabicLabel;
                             label[i].HorizontalTextAlignment = GetLabelDir();
                         }
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
 
                         mainStack.Children.Add(label[i]);
@@ -492,7 +492,7 @@ namespace IMPClient_V1._0.Views.Services
                         this.SignaturePad[i].HeightRequest = 300;
 
                         label[i].Text = item.HeaderEnglishLabel;
-                        label[i].FontSize = (double)Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
+                        label[i].FontSize = Convert.ToInt32(new ConfigClass().GetKey("MenuFontSize"));
                         label[i].TextColor = Color.FromHex(new ConfigClass().GetKey("MenuTextColor"));
                         mainStack.Children.Add(label[i]);
                       
@@ -605,25 +605,25 @@ namespace IMPClient_V1._0.Views.Services
                 {
                     if (item.ParametertypeID.Equals("1"))
                     {
-                        string y = entry[i].Text;
+                        string input = entry[i].Text;
 
-                       firstParameter=firstParameter+'"'+ item.ParameterKeyName+'"'+':'+ '"' + JsonEscape(y) + '"'+',';
-                        UrlTo =UrlTo+ item.ParameterKeyName + '=' + Uri.EscapeDataString(y ?? string.Empty) + '&';
+                       firstParameter=firstParameter+'"'+ item.ParameterKeyName+'"'+':'+ '"' + JsonEscape(input) + '"'+',';
+                        UrlTo =UrlTo+ item.ParameterKeyName + '=' + Uri.EscapeDataString(input ?? string.Empty) + '&';
 
                     }
                     else if (item.ParametertypeID.Equals("11"))
                     {
-                        string y = entry[i].Text;
+                        string input = entry[i].Text;
 
-                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + JsonEscape(y) + '"' + ',';
-                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(y ?? string.Empty) + '&';
+                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + JsonEscape(input) + '"' + ',';
+                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(input ?? string.Empty) + '&';
                     }
                     else if (item.ParametertypeID.Equals("12"))
                     {
-                        string y = entry[i].Text;
+                        string input = entry[i].Text;
 
-                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + JsonEscape(y) + '"' + ',';
-                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(y ?? string.Empty) + '&';
+                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + JsonEscape(input) + '"' + ',';
+                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(input ?? string.Empty) + '&';
                     }
                     else if (item.ParametertypeID.Equals("4"))
                     {
@@ -693,12 +693,12 @@ namespace IMPClient_V1._0.Views.Services
                         using Stream image = await SignaturePad[i].GetImageStreamAsync(SignatureImageFormat.Png, Color.Black, Color.White, 1f, true, true);
                         byte[] bytes = new byte[image.Length];
                         await image.ReadAsync(bytes, 0, (int)image.Length);
-                         String SignatureDatabase = System.Convert.ToBase64String(bytes);
+                         String SignatureBase64 = System.Convert.ToBase64String(bytes);
 
 
 
-                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + SignatureDatabase + '"' + ',';
-                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(SignatureDatabase) + '&';
+                        firstParameter = firstParameter + '"' + item.ParameterKeyName + '"' + ':' + '"' + SignatureBase64 + '"' + ',';
+                        UrlTo = UrlTo + item.ParameterKeyName + '=' + Uri.EscapeDataString(SignatureBase64) + '&';
 
 
                     }
@@ -725,9 +725,8 @@ namespace IMPClient_V1._0.Views.Services
                         firstParameter+= ","+ '"' + "InguiryID" + '"' + ':' + '"' + "0"  + '"' +"}";
                         string response = await client.PostAsync(new CustomJsonClass().GetJsonReguset(AccountInfo, firstParameter), "Inquiry.aspx/Inquiry");
                         response = response.Replace("{\"d\":\"", ""); response = response.Replace("\"}", "");
-                        string Transaction_ID = response;
                         string code = response.Substring(0, 2);
-                        string ResponseDescription =Transaction_ID.Substring(3,Transaction_ID.Length-3);
+                        string ResponseDescription =response.Substring(3,response.Length-3);
                         load.IsRunning = false;
                         load.IsVisible = false;
                         if (code.Equals("00"))
@@ -761,9 +760,8 @@ namespace IMPClient_V1._0.Views.Services
                                 App.backButton = true;
                                 string response = await client.PostAsync(new CustomJsonClass().GetJsonReguset(AccountInfo, firstParameter), "Payment.aspx/Payment");
                                 response = response.Replace("{\"d\":\"", ""); response = response.Replace("\"}", "");
-                                string Transaction_ID = response;
                                 string code = response.Substring(0, 2);
-                                string ResponseDescription = Transaction_ID.Substring(3, Transaction_ID.Length - 3);
+                                string ResponseDescription = response.Substring(3, response.Length - 3);
                                 string[] words = response.Split(',');
                                 load.IsRunning = false;
                                 load.IsVisible = false;
@@ -863,14 +861,14 @@ namespace IMPClient_V1._0.Views.Services
                     {
                         load.IsRunning = true;
                         string[] MassgeFromServer = (await client.ChangeSystemLang(AccountInfo[4], AccountInfo[3], languageID)).Replace("##", "#").Split(',')[1].Split('#');
-                        string x = "";
+                        string message = "";
                         foreach (string item in MassgeFromServer)
                         {
-                            x += item + "\n";
+                            message += item + "\n";
 
                         }
                         load.IsRunning = false;
-                        await DisplayAlert("Change Language", x, new txtClass(AccountInfo[4]).okBtn);
+                        await DisplayAlert("Change Language", message, new txtClass(AccountInfo[4]).okBtn);
                     }
 
                 }
