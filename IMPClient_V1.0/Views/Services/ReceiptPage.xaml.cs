@@ -23,7 +23,7 @@ namespace IMPClient_V1._0.Views.Services
         private string EnablePrintQRData = "";
         private string langid;
 
-        private string ResponseTemp;
+        private string ReceiptText;
         
         private bool EnablePrintQR = false;
         private bool ShareAsImage = false;
@@ -40,8 +40,7 @@ namespace IMPClient_V1._0.Views.Services
             InitializeComponent();
             langid = AccountInfo[4];
             this.AccountInfo = AccountInfo;
-            SessionClass Section = new SessionClass();
-            if (Section.SesstionCheck())
+            if (new SessionClass().SesstionCheck())
             {
 
                 Device.BeginInvokeOnMainThread(async () =>
@@ -147,11 +146,11 @@ namespace IMPClient_V1._0.Views.Services
                 }
                 catch (Exception ex) { }
 
-                ResponseTemp = ExternalResponseData[0];
+                ReceiptText = ExternalResponseData[0];
             }
             else
             {
-                ResponseTemp = Response;
+                ReceiptText = Response;
             }
 
             if (page == 1)
@@ -451,7 +450,7 @@ namespace IMPClient_V1._0.Views.Services
                 int PrintType = int.Parse(new ConfigClass().GetKey("PrintType"));
                 String Text = new ConfigClass().GetKey("PrintHeadertxt");
 
-                DependencyService.Get<CilicoInterface>().Print(Text, true, ResponseTemp, false, "", EnablePrintQR, EnablePrintQRData, PrintType);
+                DependencyService.Get<CilicoInterface>().Print(Text, true, ReceiptText, false, "", EnablePrintQR, EnablePrintQRData, PrintType);
             }
             catch (Exception ex)
             {
