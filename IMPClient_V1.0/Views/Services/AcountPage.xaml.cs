@@ -368,9 +368,8 @@ namespace IMPClient_V1._0.Views.Services
                         {
                             string prereq = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, "{\"InguiryID\":\"0\"}"), "Inquiry.aspx/Inquiry");//InguiryPage
                             prereq = prereq.Replace("{\"d\":\"", "").Replace("\"}", "");
-                            String temp = prereq;
                             String stat = prereq.Substring(0, 2);
-                            String body = temp.Substring(3, temp.Length - 3);
+                            String body = prereq.Substring(3, prereq.Length - 3);
                             String[] invID = prereq.Split(',');
                             if (stat.Equals("00"))
                             {
@@ -405,9 +404,8 @@ namespace IMPClient_V1._0.Views.Services
                             stoday = stoday.Replace("{\"d\":\"", "");
                             stoday = stoday.Replace("\"}", "");
                          
-                            String temp = stoday;
                             String stat = stoday.Substring(0, 2);
-                            String body = temp.Substring(3, temp.Length - 3);
+                            String body = stoday.Substring(3, stoday.Length - 3);
                             String[] inv = stoday.Split(',');
                             load.IsRunning = false;
                             load.IsVisible = false;
@@ -442,9 +440,8 @@ namespace IMPClient_V1._0.Views.Services
                             string pu = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, min), "Payment.aspx/Payment");
                             pu = pu.Replace("{\"d\":\"", "");
                             pu = pu.Replace("\"}", "");
-                            string temp = pu;
                             String stat = pu.Substring(0, 2);
-                            String body = temp.Substring(3, temp.Length - 3);
+                            String body = pu.Substring(3, pu.Length - 3);
                             String[] parts = pu.Split(',');
                             if (stat.Equals("00"))
                             {
