@@ -18,7 +18,7 @@ namespace IMPClient_V1._0.Views.Services
         Image[] image;
         Label[] label;
         string[] key;
-        string min = "";
+        string serviceParameter = "";
         StackLayout[] stack = new StackLayout[20];
         String[] accountInfo = new String[15];
         RestClient_API client = new RestClient_API();
@@ -234,13 +234,13 @@ namespace IMPClient_V1._0.Views.Services
                             firstParameter = "{" + accountInfo[8];
                             firstParameter = firstParameter.Remove(firstParameter.Length - 1);
                             firstParameter += "}";                           
-                            min = firstParameter;
+                            serviceParameter = firstParameter;
 
                         }
-                        string stoday = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, firstParameter), "Inquiry.aspx/Inquiry");//InguiryPage
-                        stoday = stoday.Replace("{\"d\":\"", "");
-                        stoday = stoday.Replace("\"}", "");
-                        string[] inv = stoday.Split(',');
+                        string inquiryResponse = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, firstParameter), "Inquiry.aspx/Inquiry");//InguiryPage
+                        inquiryResponse = inquiryResponse.Replace("{\"d\":\"", "");
+                        inquiryResponse = inquiryResponse.Replace("\"}", "");
+                        string[] inv = inquiryResponse.Split(',');
                         load.IsRunning = false;
                         load.IsVisible = false;
                         if (inv[0].Equals("00"))
@@ -258,21 +258,21 @@ namespace IMPClient_V1._0.Views.Services
                     {
                         load.IsRunning = true;
                         if (accountInfo[5].Equals("002"))
-                        { min = "{\"FromDate\":\"\",\"ToDate\":\"\"}"; }
+                        { serviceParameter = "{\"FromDate\":\"\",\"ToDate\":\"\"}"; }
                         else if (accountInfo[7][1].Equals('1'))// if account input need more parameters
                         {
                             String firstParameter_sec = "{" + accountInfo[8];
                             firstParameter_sec = firstParameter_sec.Remove(firstParameter_sec.Length - 1);
                             firstParameter_sec += "}";
-                            min = firstParameter_sec;
+                            serviceParameter = firstParameter_sec;
                         }
-                        else { min = ""; }
+                        else { serviceParameter = ""; }
                         accountInfo[8] = "";
                         accountInfo[9] = "";
-                        string pu = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, min), "Payment.aspx/Payment");
-                        pu = pu.Replace("{\"d\":\"", "");
-                        pu = pu.Replace("\"}", "");
-                        string[] parts = pu.Split(',');
+                        string paymentResponse = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, serviceParameter), "Payment.aspx/Payment");
+                        paymentResponse = paymentResponse.Replace("{\"d\":\"", "");
+                        paymentResponse = paymentResponse.Replace("\"}", "");
+                        string[] parts = paymentResponse.Split(',');
                         if (parts[0].Equals("00"))
                         {
                             App.backButton = true;
@@ -398,15 +398,15 @@ namespace IMPClient_V1._0.Views.Services
                                 firstParameter = "{" + accountInfo[8];
                                 firstParameter = firstParameter.Remove(firstParameter.Length - 1);
                                 firstParameter += "}";                                
-                                min = firstParameter;
+                                serviceParameter = firstParameter;
                             }
-                            string stoday = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, firstParameter), "Inquiry.aspx/Inquiry");//InguiryPage
-                            stoday = stoday.Replace("{\"d\":\"", "");
-                            stoday = stoday.Replace("\"}", "");
+                            string inquiryResponse = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, firstParameter), "Inquiry.aspx/Inquiry");//InguiryPage
+                            inquiryResponse = inquiryResponse.Replace("{\"d\":\"", "");
+                            inquiryResponse = inquiryResponse.Replace("\"}", "");
                          
-                            String stat = stoday.Substring(0, 2);
-                            String body = stoday.Substring(3, stoday.Length - 3);
-                            String[] inv = stoday.Split(',');
+                            String stat = inquiryResponse.Substring(0, 2);
+                            String body = inquiryResponse.Substring(3, inquiryResponse.Length - 3);
+                            String[] inv = inquiryResponse.Split(',');
                             load.IsRunning = false;
                             load.IsVisible = false;
                             if (stat.Equals("00"))
@@ -425,24 +425,24 @@ namespace IMPClient_V1._0.Views.Services
                         {
                             load.IsRunning = true;
                             if (accountInfo[5].Equals("002"))
-                            { min = "{\"FromDate\":\"\",\"ToDate\":\"\"}"; }
+                            { serviceParameter = "{\"FromDate\":\"\",\"ToDate\":\"\"}"; }
                             else if (accountInfo[7][1].Equals('1'))// if account input need more parameters
                             {
                                 String firstParameter = "{" + accountInfo[8];
                                 firstParameter = firstParameter.Remove(firstParameter.Length - 1);
                                 firstParameter += "}";
-                                min = firstParameter;
+                                serviceParameter = firstParameter;
                             }
-                            else { min = ""; }
+                            else { serviceParameter = ""; }
                             accountInfo[8] = "";
                             accountInfo[9] = "";
 
-                            string pu = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, min), "Payment.aspx/Payment");
-                            pu = pu.Replace("{\"d\":\"", "");
-                            pu = pu.Replace("\"}", "");
-                            String stat = pu.Substring(0, 2);
-                            String body = pu.Substring(3, pu.Length - 3);
-                            String[] parts = pu.Split(',');
+                            string paymentResponse = await client.PostAsync(new CustomJsonClass().GetJsonReguset(accountInfo, serviceParameter), "Payment.aspx/Payment");
+                            paymentResponse = paymentResponse.Replace("{\"d\":\"", "");
+                            paymentResponse = paymentResponse.Replace("\"}", "");
+                            String stat = paymentResponse.Substring(0, 2);
+                            String body = paymentResponse.Substring(3, paymentResponse.Length - 3);
+                            String[] parts = paymentResponse.Split(',');
                             if (stat.Equals("00"))
                             {
                                 String[] arrResponse = parts[1].Split('$');
