@@ -87,10 +87,10 @@ namespace IMPClient_V1._0.Views.Services
             labelHeader.Text = acountinfo[10];
             CreateServicesAccount();
         }
-        public ServicesAccountsPage(string detect, List<SubMenuItemData> db, string[] acountinfo)
+        public ServicesAccountsPage(string menuId, List<SubMenuItemData> db, string[] acountinfo)
         {
             InitializeComponent();
-            MenuId = detect;
+            MenuId = menuId;
             AcountInfo = acountinfo;
             this.db = db;
             if (new SessionClass().SesstionCheck())

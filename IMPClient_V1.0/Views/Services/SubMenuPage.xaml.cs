@@ -27,7 +27,7 @@ namespace IMPClient_V1._0.Views.Services
             InitializeComponent();
         }
 
-        public SubMenuPage(String detect, List<SubMenuItemData> db, string[] acountinfo)
+        public SubMenuPage(String menuId, List<SubMenuItemData> db, string[] acountinfo)
         {
             AcountInfo = acountinfo;
             InitializeComponent();
@@ -87,7 +87,7 @@ namespace IMPClient_V1._0.Views.Services
             MainMenuLabel.Text = new txtClass(acountinfo[4]).ServicesMenu;
             MainMenuLabel.Style = (Xamarin.Forms.Style)Xamarin.Forms.Application.Current.Resources["labelStyle"];
             MainMenuLabel.TextColor = Color.FromHex(new ConfigClass().GetKey("headerTextcolor"));
-            List<SubMenuItemData> Model = db.FindAll(x => x.perantkey.Equals(detect));
+            List<SubMenuItemData> Model = db.FindAll(x => x.perantkey.Equals(menuId));
             SubMenuColumnNmber = Convert.ToInt32(string.IsNullOrEmpty(new ConfigClass().GetKey("SubMenuColumnNmber")) ? "2" : new ConfigClass().GetKey("SubMenuColumnNmber"));
 
 
