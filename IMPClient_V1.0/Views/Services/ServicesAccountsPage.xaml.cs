@@ -511,11 +511,10 @@ namespace IMPClient_V1._0.Views.Services
             B.Clicked += B_Clicked;
             B.BackgroundColor = Color.FromHex(new ConfigClass().GetKey("color"));
             ScrollView S = new ScrollView();
-            ScrollView a = S;
             StackLayout form = new StackLayout();
             form.Children.Add(new Image { Source = img.Source });
             form.Children.Add(B);
-            a.Content = form;
+            S.Content = form;
 
             this.Content = S;
 
