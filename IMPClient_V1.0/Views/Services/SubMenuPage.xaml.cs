@@ -254,27 +254,27 @@ namespace IMPClient_V1._0.Views.Services
                         load.IsRunning = true;
 
                         String UrlTo = "ServiceID=" + AcountInfo[5] + "&Username=" + AcountInfo[0] + "&CustomerID=" + AcountInfo[3] + "&AccountID=" + AcountInfo[6] + "&LangID=" + AcountInfo[4];
-                        string[] number = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Replace("\"}", "").Split(',');
+                        string[] parts = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Replace("\"}", "").Split(',');
                         load.IsRunning = false;
 
-                        if (number[0].Equals("00"))
+                        if (parts[0].Equals("00"))
                         {
 
                             AcountInfo[14] = UrlTo;
                             if (AcountInfo[4].Equals("1"))
                             {
-                                ReceiptPage receiptPage = new ReceiptPage(number[1], 1, AcountInfo);
+                                ReceiptPage receiptPage = new ReceiptPage(parts[1], 1, AcountInfo);
                                 await Navigation.PushModalAsync(receiptPage);
                             }
                             else
                             {
-                                ReceiptPage receiptPage = new ReceiptPage(number[1], 1, AcountInfo);
+                                ReceiptPage receiptPage = new ReceiptPage(parts[1], 1, AcountInfo);
                                 await Navigation.PushModalAsync(receiptPage);
                             }
                         }
                         else
                         {
-                            await DisplayAlert(new txtClass(AcountInfo[4]).errTitle, number[1], new txtClass(AcountInfo[4]).okBtn);
+                            await DisplayAlert(new txtClass(AcountInfo[4]).errTitle, parts[1], new txtClass(AcountInfo[4]).okBtn);
                         }
                     }
                     catch (Exception ex) { load.IsRunning = false; await DisplayAlert(new txtClass(AcountInfo[4]).errTitle, ex.Message, new txtClass(AcountInfo[4]).okBtn); }
@@ -365,25 +365,25 @@ namespace IMPClient_V1._0.Views.Services
                         else if (screenKey[i][7].Equals('1'))
                         {
                             load.IsRunning = true;
-                            string[] number = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Replace("\"}", "").Split(',');
+                            string[] parts = (await restClient_.PostAsync(new CustomJsonClass().GetJsonReguset(AcountInfo, null), "Payment.aspx/Payment")).Replace("{\"d\":\"", "").Replace("\"}", "").Split(',');
                             load.IsRunning = false;
 
-                            if (number[0].Equals("00"))
+                            if (parts[0].Equals("00"))
                             {
                                 if (AcountInfo[4].Equals("1"))
                                 {
-                                    ReceiptPage receiptPage = new ReceiptPage(number[1], 1, AcountInfo);
+                                    ReceiptPage receiptPage = new ReceiptPage(parts[1], 1, AcountInfo);
                                     await Navigation.PushModalAsync(receiptPage);
                                 }
                                 else
                                 {
-                                    ReceiptPage receiptPage = new ReceiptPage(number[1], 1, AcountInfo);
+                                    ReceiptPage receiptPage = new ReceiptPage(parts[1], 1, AcountInfo);
                                     await Navigation.PushModalAsync(receiptPage);
                                 }
                             }
                             else
                             {
-                                await DisplayAlert(new txtClass(AcountInfo[4]).errTitle, number[1], new txtClass(AcountInfo[4]).okBtn);
+                                await DisplayAlert(new txtClass(AcountInfo[4]).errTitle, parts[1], new txtClass(AcountInfo[4]).okBtn);
                             }
                         }
 
