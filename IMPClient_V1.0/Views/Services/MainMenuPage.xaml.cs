@@ -353,13 +353,13 @@ namespace IMPClient_V1._0.Views.Services
                 }
                 if (item.key2.Equals("0"))
                 {
-                    ServicesAccountsPage SelectProductPage = new ServicesAccountsPage(item.key, db, AccountInfo);
-                    await Navigation.PushModalAsync(SelectProductPage);
+                    ServicesAccountsPage servicesAccountsPage = new ServicesAccountsPage(item.key, db, AccountInfo);
+                    await Navigation.PushModalAsync(servicesAccountsPage);
                 }
                 else
                 {
-                    SubMenuPage SelectClaimTypePage = new SubMenuPage(item.key, db, AccountInfo);
-                    await Navigation.PushModalAsync(SelectClaimTypePage);
+                    SubMenuPage subMenuPage = new SubMenuPage(item.key, db, AccountInfo);
+                    await Navigation.PushModalAsync(subMenuPage);
                 }
             }
 
@@ -441,13 +441,13 @@ namespace IMPClient_V1._0.Views.Services
                         AccountInfo[10] = label[counter].Text;
                         if (key2[counter].Equals("0"))
                         {
-                            ServicesAccountsPage SelectProductPage = new ServicesAccountsPage(key[counter], db, AccountInfo);
-                            await Navigation.PushModalAsync(SelectProductPage);
+                            ServicesAccountsPage servicesAccountsPage = new ServicesAccountsPage(key[counter], db, AccountInfo);
+                            await Navigation.PushModalAsync(servicesAccountsPage);
                         }
                         else
                         {
-                            SubMenuPage SelectClaimTypePage = new SubMenuPage(key[counter], db, AccountInfo);
-                            await Navigation.PushModalAsync(SelectClaimTypePage);
+                            SubMenuPage subMenuPage = new SubMenuPage(key[counter], db, AccountInfo);
+                            await Navigation.PushModalAsync(subMenuPage);
                         }
                     }
                     counter++;
