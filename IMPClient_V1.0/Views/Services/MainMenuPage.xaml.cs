@@ -495,13 +495,12 @@ namespace IMPClient_V1._0.Views.Services
                 string response = await client.PostAsync(new CustomJsonClass().GetJsonReguset(AccountInfo, "{}"), "Payment.aspx/Payment");
                 response = response.Replace("{\"d\":\"", "");
                 response = response.Replace("\"}", "");
-                string Choose = response;
-                string Approved = Choose.Substring(0, 2);
-                string PaymentUri = Choose.Substring(3, Choose.Length - 3);
+                string Approved = response.Substring(0, 2);
+                string Receipt = response.Substring(3, response.Length - 3);
 
                 if (Approved.Equals("00"))
                 {
-                    ReceiptPage ReceiptPages = new ReceiptPage(PaymentUri, 1, AccountInfo);
+                    ReceiptPage ReceiptPages = new ReceiptPage(Receipt, 1, AccountInfo);
                     await Navigation.PushModalAsync(ReceiptPages);
                 }
             }
