@@ -87,10 +87,10 @@ namespace IMPClient_V1._0.Views.Services
             labelHeader.Text = acountinfo[10];
             CreateServicesAccount();
         }
-        public ServicesAccountsPage(string detect, List<SubMenuItemData> db, string[] acountinfo)
+        public ServicesAccountsPage(string menuId, List<SubMenuItemData> db, string[] acountinfo)
         {
             InitializeComponent();
-            MenuId = detect;
+            MenuId = menuId;
             AcountInfo = acountinfo;
             this.db = db;
             if (new SessionClass().SesstionCheck())
@@ -511,11 +511,10 @@ namespace IMPClient_V1._0.Views.Services
             B.Clicked += B_Clicked;
             B.BackgroundColor = Color.FromHex(new ConfigClass().GetKey("color"));
             ScrollView S = new ScrollView();
-            ScrollView a = S;
             StackLayout form = new StackLayout();
             form.Children.Add(new Image { Source = img.Source });
             form.Children.Add(B);
-            a.Content = form;
+            S.Content = form;
 
             this.Content = S;
 
