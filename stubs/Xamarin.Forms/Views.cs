@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms
@@ -411,7 +412,12 @@ namespace Xamarin.Forms
             {
                 source = value;
                 if (value is UrlWebViewSource)
-                    Task.Run(() => Load((UrlWebViewSource)value));
+                {
+                    // the load is the main thread's outstanding work until its page is shown, as an async handler's is
+                    var main = SynchronizationContext.Current;
+                    main?.OperationStarted();
+                    Task.Run(() => Load((UrlWebViewSource)value)).ContinueWith(_ => main?.OperationCompleted());
+                }
             }
         }
 
